@@ -5,12 +5,9 @@ namespace LORLANIX.Bridge3M
 {
     public static class Helper
     {
-        /// <summary>
-        /// Returns false unconditionally, so Initialize always chooses the 32-bit library.
-        /// </summary>
         public static bool Is64BitProcess()
         {
-            return false;
+            return Environment.Is64BitProcess;
         }
 
         public static Version GetVersion()
