@@ -6,13 +6,8 @@ using System.Data;
 using System.Globalization;
 
 using LORLANIX.MDAS.Global;
-using LORLANIX.MDAS.Utility;
 using Xceed.Grid;
-using Xceed.Grid.Editors;
-using Xceed.Editors;
 using Xceed;
-using Xceed.Utils.Data;
-using Xceed.Utils.Collections;
 using xceedDataRow=Xceed.Grid.DataRow;
 
 namespace LORLANIX.MDAS

@@ -659,6 +659,9 @@ namespace LORLANIX.MDAS.Data_Access {
 			dsMainLayout.Tables[0].Columns.Add("RAWData", System.Type.GetType("System.String"));
 			dsMainLayout.Tables[0].Columns.Add("ValidationData", System.Type.GetType("System.String"));
 
+			LoadResourceStrings();
+			LoadResourceMessages();
+
 		}
 
 		public void LoadUser (string LoginUserName, string LoginPassword) {

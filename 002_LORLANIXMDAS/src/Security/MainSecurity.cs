@@ -194,7 +194,7 @@ namespace LORLANIX.MDAS.Security
 		/// <summary>
 		/// Return user name and initial
 		/// </summary>
-		public string ZENROZO_UserDescription
+		public string M20_UserDescription
 		{
 			get
 			{

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Data;
 using System.Windows.Forms;
 using LORLANIX.MDAS.Data_Access;
-using LORLANIX.MDAS.Structures;
 
 namespace LORLANIX.MDAS.User_Interface
 {

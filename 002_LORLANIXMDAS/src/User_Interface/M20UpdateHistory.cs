@@ -7,10 +7,6 @@ using System.Drawing;
 using System.Globalization;
 using LORLANIX.MDAS.Data_Access;
 using System.ComponentModel;
-using DotNetMagic.Controls;
-using DotNetMagic.Common;
-using LORLANIX.MDAS.Calendar;
-using LORLANIX.MDAS.Calc;
 using LORLANIX.MDAS.Global;
 using Xceed.Grid;
 
