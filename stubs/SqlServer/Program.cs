@@ -9,7 +9,7 @@
 // parameters; results go back with column types taken from the declared column types, row
 // counts, TABNAME / COLINFO key information when NO_BROWSETABLE is on (for SqlCommandBuilder),
 // and errors as ERROR tokens. The T-SQL that SQLite does not take as it is gets translated
-// (see Translator.cs).
+// (see Translator.cs). With SQLSTANDIN_LOG=<file> every SQL text received is appended to the file.
 using System.Net;
 using System.Net.Sockets;
 using Microsoft.Data.Sqlite;

@@ -204,7 +204,7 @@ class Session
     /// <summary>Runs each statement of the text; stops at the first error, which goes back as an ERROR token.</summary>
     void Execute(string sql, List<SqliteParameter> parameters, Tokens tokens, bool inProc)
     {
-        if (Environment.GetEnvironmentVariable("SQLSTANDIN_LOG") != null) Console.Error.WriteLine("SQL: " + sql);
+        if (Environment.GetEnvironmentVariable("SQLSTANDIN_LOG") is string log) File.AppendAllText(log, sql + Environment.NewLine);
         sql = SetOption.Replace(sql, m => ";" + m.Value.TrimEnd(';') + ";");
         var statements = Translator.SplitStatements(sql);
         if (statements.Count == 0) { tokens.Done(0, 0, inProc); return; }
@@ -254,7 +254,7 @@ class Session
         var columns = new List<ColumnType>();
         for (int i = 0; i < reader.FieldCount; i++)
         {
-            string declared = Convert.ToString(schema.Rows[i]["DataTypeName"]);
+            string declared = schema.Rows[i]["BaseColumnName"] is string ? Convert.ToString(schema.Rows[i]["DataTypeName"]) : "";
             int column = i;
             columns.Add(ColumnType.From(reader.GetName(i), declared, rows.Select(r => r[column])));
         }

@@ -477,9 +477,9 @@ namespace LORLANIX.MDAS.Data_Access {
 					dsRawData.Tables[myDRV["SystemTable"].ToString()].Rows.Add(myDR); 
 				}
 				
-				// Checks to see if field has been changed since loading, if Original is blank, Original = newvalue
+				// The first change since loading keeps the value it replaced in Original, a cleared value included
 				// Changes made while a record is loading are not flagged
-				if (myDRV["FieldChanged"].ToString() == "0" & recordLoading == false && myDRV["Original"].ToString() != NewValue && myDRV["Data entered"].ToString() != NewValue) {
+				if (myDRV["FieldChanged"].ToString() == "0" & recordLoading == false && myDRV["Data entered"].ToString() != NewValue) {
 					myDRV["FieldChanged"] = "1";
 					myDRV["Original"] = myDRV["Data entered"];
 				}
