@@ -256,7 +256,10 @@ class Session
         {
             string declared = schema.Rows[i]["BaseColumnName"] is string ? Convert.ToString(schema.Rows[i]["DataTypeName"]) : "";
             int column = i;
-            columns.Add(ColumnType.From(reader.GetName(i), declared, rows.Select(r => r[column])));
+            // As in SQL Server, an unaliased table.column result is named by the column alone, and
+            // a name met twice through a parenthesized join keeps its name (SQLite adds ":1").
+            string name = System.Text.RegularExpressions.Regex.Replace(reader.GetName(i), @"^(?:[\w\[\]]+\.)?\[?(\w+)\]?(?::\d+)?$", "$1");
+            columns.Add(ColumnType.From(name, declared, rows.Select(r => r[column])));
         }
         tokens.ColMetadata(columns);
         if (browseTable)
