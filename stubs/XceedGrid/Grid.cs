@@ -552,12 +552,15 @@ namespace Xceed.Grid
                         int index = view.Rows.Add();
                         var viewRow = view.Rows[index];
                         viewRow.Tag = header;
-                        var first = view.Columns.GetFirstColumn(DataGridViewElementStates.Visible);
+                        var first = view.Columns.Cast<DataGridViewColumn>().Where(c => c.Visible).OrderBy(c => c.DisplayIndex).FirstOrDefault();
                         if (first != null) viewRow.Cells[first.Index].Value = group.Title;
                         viewRow.DefaultCellStyle.BackColor = header == null || header.BackColor.IsEmpty ? SystemColors.ControlLight : header.BackColor;
                         viewRow.DefaultCellStyle.Font = new Font(view.Font, FontStyle.Bold);
                         foreach (var row in group.Rows) AddViewRow(row);
                     }
+                // The hosted view makes its first row current; here only CurrentRow is current.
+                var current = ViewRow(currentRow);
+                view.CurrentCell = current != null && current.Visible ? current.Cells.Cast<DataGridViewCell>().FirstOrDefault(c => c.OwningColumn.Visible) : null;
             }
             finally { syncing = false; }
             SyncSelection();
