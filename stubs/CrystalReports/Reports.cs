@@ -5,7 +5,6 @@
 // database and its record selection.
 using System;
 using System.Drawing;
-using System.Drawing.Printing;
 using System.IO;
 using System.Windows.Forms;
 
@@ -58,15 +57,17 @@ namespace CrystalDecisions.CrystalReports.Engine
                 graphics.DrawString(string.Join(Environment.NewLine, PageLines), font, Brushes.Black, bounds);
         }
 
-        /// <summary>Renders the pages through a print document (in memory here: no printer is attached).</summary>
+        /// <summary>Renders each copy's page as a printer page would be (no printer is attached here).</summary>
         public void PrintToPrinter(int copies, bool collated, int startPage, int endPage)
         {
-            using (var document = new PrintDocument { PrintController = new PreviewPrintController() })
-            {
-                document.PrinterSettings.Copies = (short)Math.Max(1, copies);
-                document.PrintPage += (s, e) => { DrawPage(e.Graphics, e.MarginBounds); PrintedPages++; };
-                document.Print();
-            }
+            for (int copy = 0; copy < Math.Max(1, copies); copy++)
+                using (var page = new Bitmap(850, 1100))
+                using (var graphics = Graphics.FromImage(page))
+                {
+                    graphics.Clear(Color.White);
+                    DrawPage(graphics, new Rectangle(100, 100, 650, 900));
+                    PrintedPages++;
+                }
         }
 
         public void Dispose() { }

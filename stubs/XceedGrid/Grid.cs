@@ -427,9 +427,9 @@ namespace Xceed.Grid
         {
             var viewRow = ViewRow(row);
             if (viewRow == null || !(row is DataRow dataRow)) return;
-            foreach (DataGridViewCell viewCell in viewRow.Cells)
+            foreach (var cell in dataRow.Cells.Where(c => c.ParentColumn.View != null))
             {
-                var cell = dataRow.Cells[viewCell.ColumnIndex];
+                var viewCell = viewRow.Cells[cell.ParentColumn.View.Index];
                 viewCell.Value = cell.Value;
                 viewCell.Style.BackColor = cell.BackColor;
             }
@@ -510,7 +510,8 @@ namespace Xceed.Grid
             try
             {
                 view.Columns.Clear();
-                foreach (var column in Columns)
+                // Added in display order (visible ones by VisibleIndex), so no DisplayIndex is set.
+                foreach (var column in Columns.OrderBy(c => c.Visible ? 0 : 1).ThenBy(c => c.VisibleIndex).ToList())
                 {
                     column.View = new DataGridViewTextBoxColumn
                     {
@@ -525,9 +526,6 @@ namespace Xceed.Grid
                     if (!column.BackColor.IsEmpty) column.View.DefaultCellStyle.BackColor = column.BackColor;
                     view.Columns.Add(column.View);
                 }
-                int position = 0;
-                foreach (var column in Columns.OrderBy(c => c.Visible ? 0 : 1).ThenBy(c => c.VisibleIndex).ToList())
-                    column.View.DisplayIndex = position++;
                 var headerCell = FixedHeaderRows.OfType<ColumnManagerRow>().SelectMany(r => r.Cells).FirstOrDefault(c => !c.BackColor.IsEmpty);
                 if (headerCell != null) view.ColumnHeadersDefaultCellStyle.BackColor = headerCell.BackColor;
             }
@@ -581,8 +579,9 @@ namespace Xceed.Grid
             syncing = true;
             try
             {
-                foreach (DataGridViewRow viewRow in view.Rows)
+                for (int i = 0; i < view.Rows.Count; i++)
                 {
+                    var viewRow = view.Rows[i];
                     bool selected = viewRow.Tag is Row row && SelectedRows.Items.Contains(row) && viewRow.Visible;
                     if (viewRow.Selected != selected) viewRow.Selected = selected;
                 }
@@ -623,7 +622,7 @@ namespace Xceed.Grid
             var row = view.Rows[e.RowIndex].Tag;
             if (row is DataRow dataRow && e.ColumnIndex >= 0)
             {
-                var cell = (DataCell)dataRow.Cells[e.ColumnIndex];
+                var cell = (DataCell)dataRow.Cells[view.Columns[e.ColumnIndex].Name];
                 cell.Template?.RaiseDoubleClick(cell);
             }
             else if (row is GroupManagerRow)
@@ -649,6 +648,17 @@ namespace Xceed.Grid
                 foreach (var column in Columns.Where(c => c.Visible && c.View != null).OrderBy(c => c.View.DisplayIndex).ToList())
                     column.VisibleIndex = position++;
             });
+        }
+
+        /// <summary>The hosted view's rows go first: Mono's DataGridView fails clearing columns over rows.</summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                syncing = true;
+                view.Rows.Clear();
+            }
+            base.Dispose(disposing);
         }
 
         void BeginInvokeIfCreated(Action action)

@@ -262,7 +262,6 @@ namespace LORLANIX.MDAS.User_Interface
             // dataRowTemplate1
             // 
             this.dataRowTemplate1.AllowCellNavigation = false;
-            this.dataRowTemplate1.CanBeSelected = false;
             // 
             // tlsDisplayReport
             // 
