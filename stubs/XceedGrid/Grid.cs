@@ -348,9 +348,9 @@ namespace Xceed.Grid
             }
         }
 
-        public new void BeginInit() { initializing++; }
+        public void BeginInit() { initializing++; }
 
-        public new void EndInit()
+        public void EndInit()
         {
             if (initializing > 0) initializing--;
             if (initializing == 0)
@@ -388,7 +388,7 @@ namespace Xceed.Grid
             Rebuild();
         }
 
-        public void Scroll(ScrollDirection direction)
+        public new void Scroll(ScrollDirection direction)
         {
             var rows = view.Rows.Cast<DataGridViewRow>().Where(r => r.Visible).ToList();
             if (rows.Count == 0) return;

@@ -4,10 +4,10 @@ using LORLANIX.Tests;
 using Microsoft.Win32;
 using Xunit;
 
-namespace LORLANIX.Bridge001.Tests
+namespace LORLANIX.Bridge.Tests
 {
     [Collection("Bridge window")]
-    public class BridgeTests
+    public partial class BridgeTests
     {
         public BridgeTests()
         {
@@ -42,35 +42,6 @@ namespace LORLANIX.Bridge001.Tests
         }
 
         [Fact]
-        public void RoundTripWritesTheReplyWithCrlfAndCloses()
-        {
-            string request = BridgeHarness.File("ok.inw3", "ERR:0\nA01 Code one\nB02 Code two\n");
-            string output = BridgeHarness.File("ok.out");
-
-            var outcome = Start(request, output);
-
-            Assert.True(outcome.ClosedItself);
-            Assert.Empty(outcome.Dialogs);
-            Assert.Contains("CodeFinder is ready for next session", outcome.ShownAtEnd);
-            Assert.Equal("ERR:0\r\nA01 Code one\r\nB02 Code two\r\n", File.ReadAllText(output));
-        }
-
-        [Fact]
-        public void ErrorReplyOpensErrorWindowAndWritesNothing()
-        {
-            string request = BridgeHarness.File("err.inw3", "ERR:3 Invalid abstract\n");
-            string output = BridgeHarness.File("err.out");
-
-            var outcome = Start(request, output);
-
-            string dialog = Assert.Single(outcome.Dialogs);
-            Assert.StartsWith("fError: ", dialog);
-            Assert.Contains("ERR:3 Invalid abstract\r\n", dialog);
-            Assert.True(outcome.ClosedItself);
-            Assert.False(File.Exists(output));
-        }
-
-        [Fact]
         public void CodeFinderNotLoadableShowsErrorAndStaysOpen()
         {
             string output = BridgeHarness.File("fail.out");
@@ -86,37 +57,6 @@ namespace LORLANIX.Bridge001.Tests
                 Assert.Contains("CodeFinder failed to load", outcome.ShownAtEnd);
             }
             Assert.False(File.Exists(output));
-        }
-
-        [Fact]
-        public void EmptyReplySaysInvalidAndWritesNothing()
-        {
-            string request = BridgeHarness.File("empty.inw3", "");
-            string output = BridgeHarness.File("empty.out");
-
-            var outcome = Start(request, output);
-
-            Assert.Contains("Invalid", Assert.Single(outcome.Dialogs));
-            Assert.True(outcome.ClosedItself);
-            Assert.False(File.Exists(output));
-        }
-
-        [Fact]
-        public void StaleAuthenticationFileIsRemovedOnLoad()
-        {
-            string folder = Path.Combine(BridgeHarness.Work, "appdata", "WRBridge");
-            Directory.CreateDirectory(folder);
-            File.WriteAllText(Path.Combine(folder, "AuthenticationSetting.txt"), "stale");
-            Start(BridgeHarness.File("auth.inw3", "ERR:0\n"), BridgeHarness.File("auth.out"));
-            Assert.False(Directory.Exists(folder));
-
-            // A folder that holds other files keeps them, and only the tag file goes.
-            Directory.CreateDirectory(folder);
-            File.WriteAllText(Path.Combine(folder, "AuthenticationSetting.txt"), "stale");
-            File.WriteAllText(Path.Combine(folder, "other.txt"), "kept");
-            Start(BridgeHarness.File("auth.inw3", "ERR:0\n"), BridgeHarness.File("auth.out"));
-            Assert.False(File.Exists(Path.Combine(folder, "AuthenticationSetting.txt")));
-            Assert.True(File.Exists(Path.Combine(folder, "other.txt")));
         }
     }
 }

@@ -8,10 +8,10 @@ using LORLANIX.Tests;
 using Microsoft.Win32;
 using Xunit;
 
-namespace LORLANIX.Bridge003.Tests
+namespace LORLANIX.Bridge.Tests
 {
     [Collection("Bridge window")]
-    public class BridgeTests
+    public partial class BridgeTests
     {
         static readonly string LogFile = Path.Combine(BridgeHarness.Work, "inprocess.log");
 
@@ -97,34 +97,6 @@ namespace LORLANIX.Bridge003.Tests
         }
 
         [Fact]
-        public void RoundTripWritesTheReplyWithCrlfAndCloses()
-        {
-            string request = BridgeHarness.File("ok.inw3", "ERR:0\nA01 Code one\nB02 Code two\n");
-            string output = BridgeHarness.File("ok.out");
-
-            var outcome = Start(request, output);
-
-            Assert.True(outcome.ClosedItself);
-            Assert.Empty(outcome.Dialogs);
-            Assert.Contains("CodeFinder is ready for next session", outcome.ShownAtEnd);
-            Assert.Equal("ERR:0\r\nA01 Code one\r\nB02 Code two\r\n", File.ReadAllText(output));
-        }
-
-        [Fact]
-        public void ErrorReplyOpensErrorWindowAndWritesNothing()
-        {
-            string request = BridgeHarness.File("err.inw3", "ERR:3 Invalid abstract\n");
-            string output = BridgeHarness.File("err.out");
-
-            var outcome = Start(request, output);
-
-            string dialog = Assert.Single(outcome.Dialogs);
-            Assert.StartsWith("fError: ", dialog);
-            Assert.Contains("ERR:3 Invalid abstract\r\n", dialog);
-            Assert.False(File.Exists(output));
-        }
-
-        [Fact]
         public void CodeFinderNotLoadableShowsErrorStaysOpenAndLogs()
         {
             string request = BridgeHarness.File("fail.inw3", "ERR:0\nA\n");
@@ -146,30 +118,6 @@ namespace LORLANIX.Bridge003.Tests
             string log = File.ReadAllText(LogFile);
             Assert.Contains("EXCEPTION Unable to locate 3M CodeFind.", log);
             Assert.Contains("System.Exception: No File Found", log);
-        }
-
-        [Fact]
-        public void EmptyReplySaysInvalidAndWritesNothing()
-        {
-            string output = BridgeHarness.File("empty.out");
-
-            var outcome = Start(BridgeHarness.File("empty.inw3", ""), output);
-
-            Assert.Contains("Invalid", Assert.Single(outcome.Dialogs));
-            Assert.True(outcome.ClosedItself);
-            Assert.False(File.Exists(output));
-        }
-
-        [Fact]
-        public void StaleAuthenticationFileIsRemovedOnLoad()
-        {
-            string folder = Path.Combine(BridgeHarness.Work, "appdata", "WRBridge");
-            Directory.CreateDirectory(folder);
-            File.WriteAllText(Path.Combine(folder, "AuthenticationSetting.txt"), "stale");
-
-            Start(BridgeHarness.File("auth.inw3", "ERR:0\n"), BridgeHarness.File("auth.out"));
-
-            Assert.False(Directory.Exists(folder));
         }
 
         [Fact]
