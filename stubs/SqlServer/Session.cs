@@ -15,7 +15,6 @@ class Session
     readonly SqliteConnection db;
     readonly Translator translator;
     bool fmtOnly, browseTable;
-    SqliteTransaction transaction;
 
     public Session(TcpClient client, string connectionString, Translator translator)
     {
@@ -44,7 +43,6 @@ class Session
                     case 0x01: Batch(message); break;
                     case 0x03: Rpc(message); break;
                     case 0x06: Send(new Tokens().Done(0x20, 0, false)); break;
-                    case 0x0E: TransactionRequest(message); break;
                     default: Send(new Tokens().Error($"Unsupported TDS message type {type}.").Done(0x02, 0, false)); break;
                 }
             }
@@ -142,25 +140,6 @@ class Session
         Send(tokens);
     }
 
-    void TransactionRequest(byte[] message)
-    {
-        int headers = BitConverter.ToInt32(message, 0);
-        int request = BitConverter.ToUInt16(message, headers);
-        var tokens = new Tokens();
-        if (request == 5)
-        {
-            transaction ??= db.BeginTransaction();
-            tokens.EnvChangeBytes(8, new byte[] { 1, 0, 0, 0, 0, 0, 0, 0 }, true);
-        }
-        else if (request == 7 || request == 8)
-        {
-            if (request == 7) transaction?.Commit(); else transaction?.Rollback();
-            transaction = null;
-            tokens.EnvChangeBytes(request == 7 ? (byte)9 : (byte)10, new byte[0], false);
-        }
-        Send(tokens.Done(0, 0, false));
-    }
-
     void Batch(byte[] message)
     {
         int headers = BitConverter.ToInt32(message, 0);
@@ -224,7 +203,6 @@ class Session
                     continue;
                 }
                 using var command = db.CreateCommand();
-                command.Transaction = transaction;
                 command.CommandText = translator.Translate(statement);
                 foreach (var p in parameters) command.Parameters.Add(new SqliteParameter(p.ParameterName, p.Value));
                 bool query = System.Text.RegularExpressions.Regex.IsMatch(statement, @"^\s*(select|with)\b", System.Text.RegularExpressions.RegexOptions.IgnoreCase);

@@ -24,14 +24,6 @@ class TdsReader
         byte type = Byte();
         switch (type)
         {
-            case 0x30: return (long)Byte();
-            case 0x34: return (long)BitConverter.ToInt16(Bytes(2));
-            case 0x38: return (long)Int();
-            case 0x7F: return BitConverter.ToInt64(Bytes(8));
-            case 0x32: return (long)Byte();
-            case 0x3E: return BitConverter.ToDouble(Bytes(8));
-            case 0x3B: return (double)BitConverter.ToSingle(Bytes(4));
-            case 0x3D: return DateTimeValue(Bytes(8));
             case 0x26: case 0x68: case 0x6D: case 0x6F: case 0x24:
             {
                 Byte();
@@ -46,17 +38,6 @@ class TdsReader
                     0x6F => DateTimeValue(value),
                     _ => new Guid(value).ToString(),
                 };
-            }
-            case 0x6A: case 0x6C:
-            {
-                Byte();
-                Byte();
-                int scale = Byte();
-                int length = Byte();
-                if (length == 0) return null;
-                var value = Bytes(length);
-                var magnitude = new System.Numerics.BigInteger(value.AsSpan(1), isUnsigned: true);
-                return (double)magnitude / Math.Pow(10, scale) * (value[0] == 1 ? 1 : -1);
             }
             case 0xA5: case 0xAD: case 0xA7: case 0xAF: case 0xE7: case 0xEF:
             {
@@ -73,15 +54,6 @@ class TdsReader
                 if (value == null) return null;
                 if (!text) return value;
                 return type == 0xE7 || type == 0xEF ? Encoding.Unicode.GetString(value) : Encoding.Latin1.GetString(value);
-            }
-            case 0x22: case 0x23: case 0x63:
-            {
-                Int();
-                if (type != 0x22) Bytes(5);
-                int length = Int();
-                if (length == -1) return null;
-                var value = Bytes(length);
-                return type == 0x22 ? value : type == 0x63 ? Encoding.Unicode.GetString(value) : Encoding.Latin1.GetString(value);
             }
             default:
                 throw new NotSupportedException($"TDS parameter type 0x{type:X2} is not supported.");
@@ -179,11 +151,9 @@ class Tokens
         return BVarChar(newValue).BVarChar(oldValue);
     }
 
-    public Tokens EnvChangeBytes(byte type, byte[] value, bool isNew = true)
+    public Tokens EnvChangeBytes(byte type, byte[] value)
     {
-        Byte(0xE3).UShort(3 + value.Length).Byte(type);
-        if (isNew) return Byte((byte)value.Length).Bytes(value).Byte(0);
-        return Byte(0).Byte((byte)value.Length).Bytes(value);
+        return Byte(0xE3).UShort(3 + value.Length).Byte(type).Byte((byte)value.Length).Bytes(value).Byte(0);
     }
 
     public Tokens LoginAck()

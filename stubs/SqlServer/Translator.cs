@@ -79,7 +79,7 @@ public class Translator
             text = text.Replace("+", "||");
             parts[i] = new Part(text, false);
         }
-        sql = string.Concat(parts.Select(p => p.Quoted ? p.Text : p.Text));
+        sql = string.Concat(parts.Select(p => p.Text));
         sql = ConvertStyle111(sql);
         sql = NormalizeDateLiterals(sql);
 
@@ -194,7 +194,6 @@ public class Translator
     static string ParseJoins(List<(string Text, bool Keyword)> tokens, ref int index, bool nested)
     {
         string left = tokens[index++].Text;
-        bool joined = false;
         while (index < tokens.Count && tokens[index].Keyword && !IsOn(tokens[index]))
         {
             string op = tokens[index++].Text;
@@ -208,10 +207,9 @@ public class Translator
                 condition = " ON " + tokens[index++].Text;
             }
             left = left + " " + op + " " + right + condition;
-            joined = true;
             if (nested && index < tokens.Count && IsOn(tokens[index])) break;
         }
-        return joined || !nested ? left : left;
+        return left;
     }
 
     /// <summary>The statement with its quoted literals blanked out, for searching keywords.</summary>
