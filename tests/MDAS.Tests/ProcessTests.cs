@@ -210,6 +210,7 @@ namespace LORLANIX.MDAS.Tests
             Assert.Equal("pdf", host.Process.FileExtension);
             Assert.Equal("1.5 kB", host.Process.CurrentFileSize);
             Assert.Equal(1536, host.Process.CurrentFile.Length);
+            Directory.Delete(folder, true);
 
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
@@ -300,6 +301,7 @@ namespace LORLANIX.MDAS.Tests
                 Assert.True(dark > 50);
             }
             Assert.Equal(file, db.Scalar($"select UpdateNote from tMDAS_UpdateHistory where ID = '{Ids.D}' and UpdateType = 24"));
+            File.Delete(file);
         }
     }
 }
