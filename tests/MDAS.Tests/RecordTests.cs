@@ -37,6 +37,7 @@ namespace LORLANIX.MDAS.Tests
         [Fact]
         public void EditingFieldsKeepsTheAuditFlagsStateAndOrder()
         {
+            db.Query($"INSERT INTO tMDAS_Document_Record_Link (ID, Occurrence, DocumentID, DocumentType) VALUES ('{Ids.D}', 1, '{Guid.NewGuid()}', 22), ('{Ids.D}', 2, '{Guid.NewGuid()}', 21)");
             var host = db.Open();
             host.Load(Ids.D);
 
@@ -58,6 +59,10 @@ namespace LORLANIX.MDAS.Tests
             Assert.Equal("4801", host.Data.FindNextRow("4800", "1")["FieldID"].ToString());
             Assert.Equal("4800", host.Data.FindNextRow("4820", "1")["FieldID"].ToString());
             Assert.Contains("Chart", host.Data.FieldList().Cast<DataRowView>().Select(r => r["Header_User"].ToString()));
+
+            host.Data.DeleteTableReference("4812");
+            host.Data.SaveCurrentRecord();
+            Assert.Equal(0, Convert.ToInt32(db.Scalar($"select count(*) from tMDAS_Document_Record_Link where ID = '{Ids.D}'")));
         }
 
         [Fact]

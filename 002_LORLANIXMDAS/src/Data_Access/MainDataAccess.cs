@@ -1594,7 +1594,6 @@ namespace LORLANIX.MDAS.Data_Access {
 				Console.WriteLine (myDRV["SystemTable"].ToString());
 				tableIDint = Convert.ToInt16(myDRV["SystemTableID"].ToString());
 
-				if (dsRawData.Tables[myDRV["SystemTable"].ToString()].Rows.Count != 0) Console.WriteLine (dsRawData.Tables[myDRV["SystemTable"].ToString()].Rows[0]["ID"].ToString());
 				daArray[tableIDint].Update(dsRawData, myDRV["SystemTable"].ToString());			
 			}
 
