@@ -210,6 +210,9 @@ namespace LORLANIX.MDAS.Tests
             Assert.Equal("pdf", host.Process.FileExtension);
             Assert.Equal("1.5 kB", host.Process.CurrentFileSize);
             Assert.Equal(1536, host.Process.CurrentFile.Length);
+            string local = "http://localhost" + file;
+            Assert.True(host.Process.CheckWebPageExists(local));
+            Assert.Equal(local, host.Process.CurrentFilePathName);
             Directory.Delete(folder, true);
 
             var listener = new TcpListener(IPAddress.Loopback, 0);
