@@ -49,6 +49,7 @@ namespace LORLANIX.Tests
         public class Outcome
         {
             public bool ClosedItself;
+            public List<string> ShownAtStart = new List<string>();
             public List<string> ShownAtEnd = new List<string>();
             public List<string> Dialogs = new List<string>();
         }
@@ -77,6 +78,7 @@ namespace LORLANIX.Tests
                     form.Close();
                 }
             };
+            form.Shown += (s, e) => outcome.ShownAtStart = Texts(form).ToList();
             form.FormClosing += (s, e) => outcome.ShownAtEnd = Texts(form).ToList();
             timer.Start();
             Application.Run(form);

@@ -17,6 +17,7 @@ namespace LORLANIX.Bridge.Tests
 
             Assert.True(outcome.ClosedItself);
             Assert.Empty(outcome.Dialogs);
+            Assert.Contains("CodeFinder is still running", outcome.ShownAtStart);
             Assert.Contains("CodeFinder is ready for next session", outcome.ShownAtEnd);
             Assert.Equal("ERR:0\r\nA01 Code one\r\nB02 Code two\r\n", File.ReadAllText(output));
         }
