@@ -22,7 +22,6 @@ namespace LORLANIX.MDAS.Tests
 
         public MdasDatabase()
         {
-            LORLANIX.Tests.BridgeHarness.Init();
             Directory.CreateDirectory(folder);
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
