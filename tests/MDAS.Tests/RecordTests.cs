@@ -19,7 +19,7 @@ namespace LORLANIX.MDAS.Tests
         public void LoadingARecordFillsTheFieldsAndWritesARecView()
         {
             var host = db.Open();
-            host.Load(Ids.A);
+            var loaded = host.Load(Ids.A);
 
             Assert.Equal("Admission form", Shown(host, "4806"));
             Assert.Equal("LAB ~ Laboratory", Shown(host, "4807"));
@@ -28,9 +28,12 @@ namespace LORLANIX.MDAS.Tests
             Assert.Equal("GEN ~ General", Shown(host, "4820"));
             Assert.Equal("2024/01/05", Shown(host, "4803"));
             Assert.Equal("08:30", Shown(host, "4815"));
+            Assert.Equal("14:45", Shown(host, "4816"));
             Assert.Equal(Ids.Scan, Shown(host, "4812"));
             Assert.Equal("22", Shown(host, "4813"));
             Assert.Equal("21", Shown(host, "4813", "2"));
+            // 4819 is the last multi-occurrence field loaded: its second occurrence reaches the table too.
+            Assert.Equal("layer.nxp", loaded.Table.Select("FieldID = 4819 and FieldOcc = 2").Single()["Data entered"]);
             Assert.Equal(1, Convert.ToInt32(db.Scalar($"select count(*) from tMDAS_UpdateHistory where ID = '{Ids.A}' and UpdateType = 2")));
         }
 

@@ -55,18 +55,18 @@ INSERT INTO dbo.LU_CodeFile (Code, LookupID, DisplayCode, UserDescription, CIHIV
 
 INSERT INTO dbo.LLU_MDAS_Group_Sensitivity (LUCode, SensitivityLevel) VALUES (7101, 200404), (7102, 200407), (7104, 200406);
 
-INSERT INTO dbo.tMDAS_Record (ID, UniversalID, Group1, SensitivityLevel, DocumentNote, AdmitDt, AdmitTime) VALUES
-('aaaaaaaa-0000-0000-0000-000000000001', 1001, 7101, 200404, 'Admission form', '2024-01-05 00:00:00.000', '08:30'),
-('aaaaaaaa-0000-0000-0000-000000000002', 1001, 7102, 200408, 'Chest x-ray', NULL, NULL),
-('aaaaaaaa-0000-0000-0000-000000000003', 0, NULL, 200404, '', NULL, NULL),
-('aaaaaaaa-0000-0000-0000-000000000004', 1003, 7104, 200404, 'Consent', NULL, NULL),
-('aaaaaaaa-0000-0000-0000-000000000005', 0, NULL, 200404, '', NULL, NULL);
+INSERT INTO dbo.tMDAS_Record (ID, UniversalID, Group1, SensitivityLevel, DocumentNote, AdmitDt, AdmitTime, DischargeTime) VALUES
+('aaaaaaaa-0000-0000-0000-000000000001', 1001, 7101, 200404, 'Admission form', '2024-01-05 00:00:00.000', '08:30', '14:45'),
+('aaaaaaaa-0000-0000-0000-000000000002', 1001, 7102, 200408, 'Chest x-ray', NULL, NULL, NULL),
+('aaaaaaaa-0000-0000-0000-000000000003', 0, NULL, 200404, '', NULL, NULL, NULL),
+('aaaaaaaa-0000-0000-0000-000000000004', 1003, 7104, 200404, 'Consent', NULL, NULL, NULL),
+('aaaaaaaa-0000-0000-0000-000000000005', 0, NULL, 200404, '', NULL, NULL, NULL);
 
 INSERT INTO dbo.tMDAS_Document_OrphenInfo (ID, ScanGroup, ScanComment) VALUES ('aaaaaaaa-0000-0000-0000-000000000003', 'bbbbbbbb-0000-0000-0000-000000000001', 'Unknown patient scan'), ('aaaaaaaa-0000-0000-0000-000000000005', 'bbbbbbbb-0000-0000-0000-000000000001', 'Unknown patient scan');
 
 INSERT INTO dbo.tMDAS_Document_Record_Link (ID, Occurrence, DocumentID, DocumentType, DocumentSize, DocumentName) VALUES
 ('aaaaaaaa-0000-0000-0000-000000000001', 1, 'dddddddd-0000-0000-0000-000000000001', 22, '68 Bytes', 'scan.png'),
-('aaaaaaaa-0000-0000-0000-000000000001', 2, 'dddddddd-0000-0000-0000-000000000002', 21, NULL, NULL);
+('aaaaaaaa-0000-0000-0000-000000000001', 2, 'dddddddd-0000-0000-0000-000000000002', 21, NULL, 'layer.nxp');
 
 INSERT INTO dbo.tMDAS_Document (ID, ImgData) VALUES ('dddddddd-0000-0000-0000-000000000001', X'89504e470d0a1a0a0000000d49484452000000010000000108060000001f15c4890000000b49444154789c6360000200000500017a5eab3f0000000049454e44ae426082');
 

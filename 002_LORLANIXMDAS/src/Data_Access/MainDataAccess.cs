@@ -755,7 +755,7 @@ namespace LORLANIX.MDAS.Data_Access {
 							}
 							newDxDRV["FieldOcc"] = iLoopThruRecs.ToString();				
 							PopRawDataSub(newDxDRV);																
-							dvMain.EndInit();
+							newDxDRV.EndEdit();
 						}
 					}
 
@@ -806,7 +806,7 @@ namespace LORLANIX.MDAS.Data_Access {
 			if (myData != "")	{								
 				if (myDRV["LookupTable"].ToString() == "") {
 					if (myDRV["DataType"].ToString() == "15")
-						myDRV["Data entered"] = Convert.ToDateTime(myData.ToString()).ToString("hh:mm");
+						myDRV["Data entered"] = Convert.ToDateTime(myData.ToString()).ToString("HH:mm");
 					else if (myDRV["DataType"].ToString() == "11")
 						myDRV["Data entered"] = Convert.ToDateTime(myData.ToString()).ToString("yyyy/MM/dd");
 					else
