@@ -78,8 +78,10 @@ CREATE TABLE dbo.wrSysUFields (
     PRIMARY KEY (UserID, AppID, FieldID, FieldOcc)
 );
 
+-- Each user's field names, from the layout the user works with: own rows, or the role's when RoleID is set.
 CREATE VIEW dbo.U_UsersFields AS
-    SELECT DISTINCT UserID, FieldID, Header_User FROM dbo.wrSysUFields;
+    SELECT DISTINCT u.Code AS UserID, f.FieldID, f.Header_User FROM dbo.U_Users u
+    JOIN dbo.wrSysUFields f ON f.UserID = CASE u.RoleID WHEN 0 THEN u.Code ELSE u.RoleID END;
 
 CREATE TABLE dbo.U_ResourceStrings (
     RecordID int NOT NULL PRIMARY KEY,

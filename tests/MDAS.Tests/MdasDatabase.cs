@@ -57,11 +57,12 @@ namespace LORLANIX.MDAS.Tests
         }
 
         /// <summary>Joins the data access, security and process objects as a host does.</summary>
-        public Host Open(string user = "admin", string application = "1")
+        public Host Open(string user = "admin", string application = "1", string userCode = null)
         {
             var host = new Host { Connection = new DataConnection() };
             host.Error = host.Connection.DCInitialize("mdas", Server);
             host.Data = new MainDataAccess();
+            if (userCode != null) host.Data.UserID = userCode;
             host.Data.DAInitilize(host.Connection);
             host.Data.LoadUser(user, "secret");
             host.Security = new MainSecurity { ControlDataStorage = host.Data };

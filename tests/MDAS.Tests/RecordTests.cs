@@ -131,6 +131,10 @@ namespace LORLANIX.MDAS.Tests
             Assert.Equal("Note", first["FieldName"]);
             Assert.Equal("Admin User", first["UpdatingUser"]);
             Assert.Equal("Admission form", first["NewValue"]);
+            // The clerk works with role 1's layout and sees the same rows and field names.
+            var clerk = db.Open("clerk");
+            clerk.Load(Ids.A);
+            Assert.Equal(audit.Cast<DataRowView>().Select(r => r["FieldName"]), clerk.Data.LoadAuditTrail().Cast<DataRowView>().Select(r => r["FieldName"]));
 
             host.Data.UpdateRecordHistory(M20GlobalVaribles.g_RecordUpdateType.DocumentPrinted);
             host.Data.UpdateRecordHistory(M20GlobalVaribles.g_RecordUpdateType.LinkDocument, "moved from C200");

@@ -33,9 +33,12 @@ namespace LORLANIX.MDAS.Tests
         public void UserSecurityComesFromTheUserRowAndStartReleasesTheUsersLocks()
         {
             db.Query($"INSERT INTO tMDAS_Record_Lock (RecordID, UserID, DateLocked) VALUES ('{Guid.NewGuid()}', 1, '2024-01-01 00:00:00.000'), ('{Guid.NewGuid()}', 2, '2024-01-01 00:00:00.000')");
+            // A host that knows the user's code before signing in releases that user's locks.
+            var clerk = db.Open("clerk", userCode: "2");
+            Assert.Equal(0, Convert.ToInt32(db.Scalar("select count(*) from tMDAS_Record_Lock where UserID = 2")));
+            Assert.Equal(1, Convert.ToInt32(db.Scalar("select count(*) from tMDAS_Record_Lock where UserID = 1")));
+
             var admin = db.Open("admin");
-            Assert.Equal(0, Convert.ToInt32(db.Scalar("select count(*) from tMDAS_Record_Lock where UserID = 1")));
-            Assert.Equal(1, Convert.ToInt32(db.Scalar("select count(*) from tMDAS_Record_Lock where UserID = 2")));
 
             Assert.Equal("1", admin.Data.UserID);
             Assert.Equal("200409", admin.Data.UserSensitivityLevel);
@@ -44,7 +47,6 @@ namespace LORLANIX.MDAS.Tests
             Assert.True(admin.Security.MDAS_CanAddLayer && admin.Security.MDAS_CanAddPrivacyLayer && admin.Security.MDAS_CanLockRecord);
             Assert.Equal("Admin User", admin.Security.M20_UserDescription);
 
-            var clerk = db.Open("clerk");
             Assert.Equal("2", clerk.Data.UserID);
             Assert.True(clerk.Security.MDAS_CanSaveRecord);
             Assert.False(clerk.Security.MDAS_CanAddRecord || clerk.Security.MDAS_CanPrint || clerk.Security.MDAS_CanSaveLayer || clerk.Security.MDAS_CanLockRecord);
