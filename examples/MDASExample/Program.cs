@@ -80,13 +80,13 @@ namespace LORLANIX.MDAS.Example
                 side.RowStyles.Add(new RowStyle(SizeType.Percent, 25));
                 side.Controls.Add(part);
             }
-            var split = new SplitContainer { Dock = DockStyle.Fill, SplitterDistance = 560 };
+            var split = new SplitContainer { Dock = DockStyle.Fill };
             split.Panel1.Controls.Add(record);
             split.Panel2.Controls.Add(side);
             Controls.Add(split);
             Controls.Add(tools);
 
-            Load += (s, e) => LoadRecord(recordID);
+            Load += (s, e) => { split.SplitterDistance = 560; LoadRecord(recordID); };
             FormClosing += (s, e) => data.CloseThisApplication();
         }
 
