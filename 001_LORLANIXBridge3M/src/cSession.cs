@@ -27,11 +27,10 @@ namespace LORLANIX.Bridge3M
 
         public void Initialize(string args)
         {
-            Parse(Trim(args));
-
-            // This runs after Parse, so BridgeType always ends as Close whatever the command line
-            // held.
+            // Close is the default until Parse reads the command line's type.
             BridgeType = eBridgeType.Close;
+
+            Parse(Trim(args));
         }
 
         private string Trim(string args)
@@ -44,10 +43,10 @@ namespace LORLANIX.Bridge3M
             args = args.Trim();
 
             // Skips ".exe" and the one character after it, the closing quote or a space, so
-            // "C:\b.exe" TYPE=1 becomes TYPE=1.
+            // "C:\b.exe" TYPE=1 becomes TYPE=1, and a bare C:\b.exe becomes "".
             if (args.IndexOf(".exe") > 0)
             {
-                return args.Substring(args.IndexOf(".exe") + 5).Trim();
+                return cVBMethods.Mid(args, args.IndexOf(".exe") + 5, 0).Trim();
             }
 
             return args;
@@ -88,9 +87,9 @@ namespace LORLANIX.Bridge3M
                 if (isInterface)
                 {
                     //check for input interface filename suffix of .inw3  
-                    if (cVBMethods.Right(interfaces, 2) == "w3")
+                    if (cVBMethods.Right(interfaces, 5) == ".inw3")
                     {
-                        // The interface value stops at its first "w3". The current character is
+                        // The interface value stops at its first ".inw3". The current character is
                         // added to checkString after this reset, so it restarts as "3", which is
                         // why the batch keyword reads "3 BATCHOUT=".
                         checkString = "";

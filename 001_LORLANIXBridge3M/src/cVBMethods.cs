@@ -68,7 +68,7 @@ namespace LORLANIX.Bridge3M
         }
 
         /// <summary>
-        /// Only member names match, so a digit such as "1" yields 0.
+        /// Member names and the numbers of defined members match, so "1" and "Running" both yield 1.
         /// </summary>
         public static int ParseEnum(Type enumType, string value, int defaultValue)
         {
@@ -89,6 +89,10 @@ namespace LORLANIX.Bridge3M
             if (Enum.IsDefined(enumType, value) == true)
             {
                 result = (int)Enum.Parse(enumType, value);
+            }
+            else if (int.TryParse(value, out int number) && Enum.IsDefined(enumType, number))
+            {
+                result = number;
             }
 
             // Only a negative member fails, so for eBridgeType the default value is never used.

@@ -139,8 +139,10 @@ namespace LORLANIX.Bridge3M
                 return false;
             }
 
-            fError errForm = new fError(content);
-            errForm.ShowDialog(this);
+            using (fError errForm = new fError(content))
+            {
+                errForm.ShowDialog(this);
+            }
 
             return true;
         }
@@ -170,8 +172,11 @@ namespace LORLANIX.Bridge3M
             {
                 // A missing key or value throws here. The catch leaves the form open with the
                 // error status.
-                RegistryKey keyName = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\3M\HIS\Interface", false);
-                string dl = keyName.GetValue("Cfint32DllPath").ToString();
+                string dl;
+                using (RegistryKey keyName = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\3M\HIS\Interface", false))
+                {
+                    dl = keyName.GetValue("Cfint32DllPath").ToString();
+                }
 
                 DLLInstance = LoadLibrary(dl);
                 // Needs the window handle, which exists once Load runs.
@@ -417,7 +422,14 @@ namespace LORLANIX.Bridge3M
 
             ShowDebugStatus();
 
-            rtxtDebug.Text = ReadWinRecsFile();
+            try
+            {
+                rtxtDebug.Text = ReadWinRecsFile();
+            }
+            catch
+            {
+                ShowErrorStatus();
+            }
         }
 
         #endregion 

@@ -23,10 +23,10 @@ namespace LORLANIX.Bridge.Tests
         }
 
         /// <summary>Starts the Bridge as WinRecs does: exe path first, then the three keywords.</summary>
-        static BridgeHarness.Outcome Start(string request, string output, int seconds = 5)
+        static BridgeHarness.Outcome Start(string request, string output, int seconds = 5, int type = 0)
         {
             var session = new cSession();
-            session.Initialize("\"C:\\WinRecs\\LORLANIXBridge3M.exe\" TYPE=1 INTERFACE=" + request + " BATCHOUT=" + output);
+            session.Initialize("\"C:\\WinRecs\\LORLANIXBridge3M.exe\" TYPE=" + type + " INTERFACE=" + request + " BATCHOUT=" + output);
             return BridgeHarness.Run(new fBridge(session), seconds);
         }
 
@@ -38,7 +38,25 @@ namespace LORLANIX.Bridge.Tests
 
             Assert.Equal("C:\\Temp\\abc.inw3", session.WinRecsFileName);
             Assert.Equal("C:\\Temp\\out.txt", session.ThreeMFileName);
+            Assert.Equal(eBridgeType.Running, session.BridgeType);
+
+            // An unquoted path with nothing after it gives no files and the default type.
+            session.Initialize("C:\\WinRecs\\LORLANIXBridge3M.exe");
+            Assert.Equal("", session.WinRecsFileName);
             Assert.Equal(eBridgeType.Close, session.BridgeType);
+        }
+
+        [Fact]
+        public void RunningTypeWritesTheReplyAndStaysOpen()
+        {
+            string request = BridgeHarness.File("running.inw3", "ERR:0\nA01\n");
+            string output = BridgeHarness.File("running.out");
+
+            var outcome = Start(request, output, 2, 1);
+
+            Assert.False(outcome.ClosedItself);
+            Assert.Contains("CodeFinder is ready for next session", outcome.ShownAtEnd);
+            Assert.Equal("ERR:0\r\nA01\r\n", File.ReadAllText(output));
         }
 
         [Fact]
