@@ -20,7 +20,7 @@ namespace LORLANIX.Bridge3M
         /// </summary>
         public const int CustomWindowMessage = 0x0401;
 
-        public abstract int LoadLibrary();
+        public abstract IntPtr LoadLibrary();
         public abstract int FreeLibrary();
         public abstract int InitInstance(int windowHandle);
         public abstract int WritePacket(string message);
@@ -101,6 +101,7 @@ namespace LORLANIX.Bridge3M
             // These registry values hold file paths, not folders. The first one whose file exists
             // supplies its directory, tried in this order.
             string codeFindFolder = CheckForFolder(registryKey, "CodeFindExe") ?? CheckForFolder(registryKey, "Cfint32DllPath") ?? CheckForFolder(registryKey, "CfintDllPath");
+            registryKey?.Close();
 
             return codeFindFolder ?? null;
         }
@@ -187,7 +188,7 @@ namespace LORLANIX.Bridge3M
 
         public string DllPath { get; }
         public int Handle { get; protected set; }
-        public int DllInstance { get; protected set; }
+        public IntPtr DllInstance { get; protected set; }
 
         /// <summary>
         /// The instance is released before the library is freed, so the release call still runs

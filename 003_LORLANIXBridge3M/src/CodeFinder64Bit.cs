@@ -14,10 +14,10 @@ namespace LORLANIX.Bridge3M
         #region DllImports
 
         [DllImport("KERNEL32.DLL", SetLastError = false)]
-        static extern int LoadLibrary(String lpLibFileName);
+        static extern IntPtr LoadLibrary(String lpLibFileName);
 
         [DllImport("KERNEL32.DLL", SetLastError = false)]
-        static extern int FreeLibrary(int hLibModule);
+        static extern int FreeLibrary(IntPtr hLibModule);
 
         [DllImport("cfint64.dll")]
         static extern int nInitInstance(int WindowHandle, int EventMessage);
@@ -37,7 +37,7 @@ namespace LORLANIX.Bridge3M
         /// Loading from DllPath first means the later imports, which name only the file, bind to
         /// this module already in the process instead of searching the DLL path.
         /// </summary>
-        public override int LoadLibrary()
+        public override IntPtr LoadLibrary()
         {
             return DllInstance = LoadLibrary(DllPath);
         }

@@ -211,9 +211,9 @@ namespace LORLANIX.Bridge3M
             sb.AppendLine();
             sb.AppendLine("Logged From:");
             var stack = Environment.StackTrace;
-            // Drops the frames through the first line containing this text. When the text is
+            // Drops the frames through the last line naming this logger class. When it is
             // absent, the whole stack is kept.
-            var pos = stack.IndexOf("BuildSystem.Utils.Logger", StringComparison.InvariantCultureIgnoreCase);
+            var pos = stack.LastIndexOf(typeof(Log).FullName + ".", StringComparison.InvariantCultureIgnoreCase);
             if (pos > 0)
             {
                 pos = stack.IndexOf(Environment.NewLine, pos, StringComparison.InvariantCulture);

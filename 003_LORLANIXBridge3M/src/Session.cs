@@ -14,8 +14,8 @@ namespace LORLANIX.Bridge3M
 
         public void Initialize(string args)
         {
-            Parse(Trim(args));
             this.BridgeType = eBridgeType.Close;
+            Parse(Trim(args));
         }
 
 		private string Trim(string args)
@@ -23,16 +23,16 @@ namespace LORLANIX.Bridge3M
             if (args == null)                    return "";
             args = args.Trim();
             // Drops everything up to and including ".exe" and one more character, such as a
-            // closing quote or space. An ".exe" at index 0 is not stripped.
-            if (args.IndexOf(".exe") > 0)        return args.Substring(args.IndexOf(".exe") + 5).Trim();
+            // closing quote or space; a bare path gives "". An ".exe" at index 0 is not stripped.
+            if (args.IndexOf(".exe") > 0)        return args.Mid(args.IndexOf(".exe") + 5, 0).Trim();
 
             return args;
 		}
 
 		/// <summary>
 		/// Scans one character at a time, matching keywords against the accumulated text. "TYPE=1
-		/// INTERFACE=C:\a.w3 3 BATCHOUT=out.txt" gives type "1", WinRecs file "C:\a.w3" and 3M file
-		/// "out.txt".
+		/// INTERFACE=C:\a.inw3 BATCHOUT=out.txt" gives type "1", WinRecs file "C:\a.inw3" and 3M
+		/// file "out.txt".
 		/// </summary>
 		private void Parse(string args)
 		{
@@ -61,9 +61,9 @@ namespace LORLANIX.Bridge3M
 
                 if (WrFlag == true)
                 {
-                    // The WinRecs name ends at the first "w3", which stays in the name. The match
-                    // is case-sensitive, so "W3" does not end it.
-                    if (sWinRecsFileName.Right(2) == "w3")
+                    // The WinRecs name ends at the first ".inw3", which stays in the name. The
+                    // match is case-sensitive, so ".INW3" does not end it.
+                    if (sWinRecsFileName.Right(5) == ".inw3")
                     {
                         code = "";
                         WrFlag = false;

@@ -299,8 +299,10 @@ namespace LORLANIX.Bridge3M
                 return false;
             }
 
-            var dlg = new fError(content);
-            dlg.ShowDialog(this);
+            using (var dlg = new fError(content))
+            {
+                dlg.ShowDialog(this);
+            }
 
             return true;
         }
@@ -395,7 +397,14 @@ namespace LORLANIX.Bridge3M
             // 450, height 23).
             this.Height = 520;
             ShowDebugStatus();
-            rtxtDebug.Text = ReadWinRecsFile();
+            try
+            {
+                rtxtDebug.Text = ReadWinRecsFile();
+            }
+            catch
+            {
+                ShowErrorStatus();
+            }
         }
 
         #endregion

@@ -2,17 +2,18 @@
  * Stand-in for the few KERNEL32.DLL calls the programs make, for Mono off Windows
  * (reached through <dllmap dll="KERNEL32.DLL"> in each program's config).
  * LoadLibrary / FreeLibrary load and unload a shared library by path (dlopen /
- * dlclose) and hand out a small int handle; SetProcessWorkingSetSize has nothing to
+ * dlclose) and hand out a small handle; SetProcessWorkingSetSize has nothing to
  * trim here and reports success.
  */
 #include <dlfcn.h>
 #include <stddef.h>
+#include <stdint.h>
 
 #define MAX_LIBRARIES 64
 
 static void *libraries[MAX_LIBRARIES];
 
-int LoadLibrary(const char *path)
+intptr_t LoadLibrary(const char *path)
 {
     void *library = path ? dlopen(path, RTLD_NOW) : NULL;
     if (!library)
@@ -27,8 +28,9 @@ int LoadLibrary(const char *path)
     return 0;
 }
 
-int FreeLibrary(int handle)
+int FreeLibrary(intptr_t module)
 {
+    int handle = (int)module;  /* callers that pass an int leave the upper half unset */
     if (handle < 1 || handle > MAX_LIBRARIES || !libraries[handle - 1])
         return 0;
     dlclose(libraries[handle - 1]);

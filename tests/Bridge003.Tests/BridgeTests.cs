@@ -93,6 +93,11 @@ namespace LORLANIX.Bridge.Tests
 
             Assert.Equal("C:\\Temp\\abc.inw3", session.WinRecsFileName);
             Assert.Equal("C:\\Temp\\out.txt", session.ThreeMFileName);
+            Assert.Equal(eBridgeType.Running, session.BridgeType);
+
+            // An unquoted path with nothing after it gives no files and the default type.
+            session.Initialize("C:\\WinRecs\\LORLANIXBridge3M.exe");
+            Assert.Equal("", session.WinRecsFileName);
             Assert.Equal(eBridgeType.Close, session.BridgeType);
         }
 
