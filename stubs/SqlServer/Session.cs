@@ -65,6 +65,9 @@ class Session
             var header = ReadExactly(8);
             if (header == null) return (0, null);
             type = header[0];
+            // RESETCONNECTION / RESETCONNECTIONSKIPTRAN on a message's first packet: a pooled
+            // connection handed out again starts from the login's SET options.
+            if (body.Length == 0 && (header[1] & 0x18) != 0) fmtOnly = browseTable = false;
             int length = (header[2] << 8) | header[3];
             var payload = ReadExactly(length - 8);
             if (payload == null) return (0, null);
