@@ -67,6 +67,15 @@ namespace LORLANIX.MDAS.Tests
             unknown.Load(Ids.B);
             unknown.Data.SaveDocuments(layers, g_RecordUpdateType.DocumentImported, g_MDASDocumentType.Unknown);
             Assert.Equal("20", unknown.Data.FindFieldDataEntered("4813", "1"));
+
+            // An image the database does not take reaches the caller, and the record keeps its document.
+            var failing = db.Open();
+            failing.Load(Ids.A);
+            string kept = failing.Data.FindFieldDataEntered("4812", "1");
+            db.Query("ALTER TABLE tMDAS_Document RENAME TO tMDAS_Document_Away");
+            try { Assert.ThrowsAny<Exception>(() => failing.Data.SaveDocuments(scan, g_RecordUpdateType.DocScan, g_MDASDocumentType.Scanned)); }
+            finally { db.Query("ALTER TABLE tMDAS_Document_Away RENAME TO tMDAS_Document"); }
+            Assert.Equal(kept, failing.Data.FindFieldDataEntered("4812", "1"));
         }
 
         [Fact]

@@ -63,6 +63,9 @@ namespace LORLANIX.MDAS.Tests
             Assert.Equal("4800", host.Data.FindNextRow("4820", "1")["FieldID"].ToString());
             Assert.Contains("Chart", host.Data.FieldList().Cast<DataRowView>().Select(r => r["Header_User"].ToString()));
 
+            // Occurrences added since loading are deleted with the saved ones.
+            host.Data.ChangeFieldValue("4812", "3", Guid.NewGuid().ToString());
+            host.Data.ChangeFieldValue("4812", "4", Guid.NewGuid().ToString());
             host.Data.DeleteTableReference("4812");
             host.Data.SaveCurrentRecord();
             Assert.Equal(0, Convert.ToInt32(db.Scalar($"select count(*) from tMDAS_Document_Record_Link where ID = '{Ids.D}'")));

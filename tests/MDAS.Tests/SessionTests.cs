@@ -37,6 +37,9 @@ namespace LORLANIX.MDAS.Tests
             var clerk = db.Open("clerk", userCode: "2");
             Assert.Equal(0, Convert.ToInt32(db.Scalar("select count(*) from tMDAS_Record_Lock where UserID = 2")));
             Assert.Equal(1, Convert.ToInt32(db.Scalar("select count(*) from tMDAS_Record_Lock where UserID = 1")));
+            // A host that starts before any user is known releases no one's locks.
+            db.Open("clerk");
+            Assert.Equal(1, Convert.ToInt32(db.Scalar("select count(*) from tMDAS_Record_Lock where UserID = 1")));
 
             var admin = db.Open("admin");
 
@@ -62,10 +65,14 @@ namespace LORLANIX.MDAS.Tests
         {
             var admin = db.Open("admin");
             admin.Load(Ids.D);
-            var fields = admin.Data.FieldList();
-            Assert.Equal(new[] { "Group", "Note", "Privacy", "Visit" }, fields.Cast<DataRowView>().Select(r => r["Header_User"].ToString()).ToArray());
+            var fields = admin.Data.FieldList().Cast<DataRowView>().Select(r => r["Header_User"].ToString()).ToArray();
+            Assert.Equal(new[] { "Group", "Note", "Privacy", "Visit" }, fields);
             Assert.Equal(180, admin.Data.GetUserSettings("Settings", "MDAS_M20Grid_grdMainGrid_Field_CW", 150));
             Assert.Equal(200, admin.Data.GetUserSettings("Settings", "MDAS_M20Grid_grdMainGrid_Data_CW", 200));
+            // Setting the application again reads the layout afresh.
+            admin.Data.ApplicationID = "1";
+            admin.Load(Ids.D);
+            Assert.Equal(fields, admin.Data.FieldList().Cast<DataRowView>().Select(r => r["Header_User"].ToString()).ToArray());
 
             // The clerk's role (1) has the layout stored under user 1.
             var clerk = db.Open("clerk");

@@ -72,7 +72,7 @@ namespace LORLANIX.MDAS.Data_Access {
 	    private SqlDataAdapter[] daArray = new SqlDataAdapter[50];
 		private SqlCommandBuilder[] cb = new SqlCommandBuilder[50];
 
-        private string WRUserID = "1";
+        private string WRUserID = "0";
 		private string WRRoleID = "0";
 		private string WRSenLevel = "200409";
 		private System.DateTime KeyDate;
@@ -539,7 +539,7 @@ namespace LORLANIX.MDAS.Data_Access {
 			string tableName = myDRVArray[0]["SystemTable"].ToString();
 			
 			
-			for (int i = 0; i < dsRawData.Tables[tableName].Rows.Count; i++) {
+			for (int i = dsRawData.Tables[tableName].Rows.Count - 1; i >= 0; i--) {
 				DataRow myDR = dsRawData.Tables[tableName].Rows[i];
 				    myDR.Delete();
 			}
@@ -636,6 +636,7 @@ namespace LORLANIX.MDAS.Data_Access {
 
 		private void LoadFields() {
 
+			dsMainLayout.Reset();
 			StringBuilder SQL = new StringBuilder("SELECT * from wrSysUFields where UserID = ");
 			if(WRRoleID == "0") SQL.Append(" " + WRUserID + " and AppID = " + ApplicationID);
 			else SQL.Append (" " + WRRoleID + " and AppID = " + ApplicationID);
@@ -1616,6 +1617,7 @@ namespace LORLANIX.MDAS.Data_Access {
 			}
 			catch (Exception Ex) {
 				System.Console.WriteLine(Ex.ToString());
+				throw;
 			}
 
 		}
