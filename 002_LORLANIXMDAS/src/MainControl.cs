@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.Data;
 using System.Globalization;
+using System.Runtime.InteropServices;
 
 using LORLANIX.MDAS.Global;
 using Xceed.Grid;
@@ -46,6 +47,9 @@ namespace LORLANIX.MDAS
 		/// ShortDatePattern again before use.
 		/// </summary>
 		private System.Globalization.DateTimeFormatInfo FormatDate = new DateTimeFormatInfo();
+
+		[DllImport("user32.dll")]
+		private static extern bool DestroyIcon(IntPtr hIcon);
 
 		private System.Windows.Forms.Panel pnlLookup;
 		private Xceed.Grid.GridControl grdSearchValues;
@@ -760,8 +764,13 @@ namespace LORLANIX.MDAS
 				ImageIndex=2;
 			else
 				ImageIndex=1;
-			Bitmap	_icon=imgMainList.Images[ImageIndex] as Bitmap;
-			spLookup.Icon = System.Drawing.Icon.FromHandle(_icon.GetHicon());
+			using (Bitmap _icon=imgMainList.Images[ImageIndex] as Bitmap)
+			{
+				IntPtr hIcon = _icon.GetHicon();
+				using (Icon icon = System.Drawing.Icon.FromHandle(hIcon))
+					spLookup.Icon = (Icon)icon.Clone();
+				DestroyIcon(hIcon);
+			}
 			spLookup.AutoSize = StatusBarPanelAutoSize.Contents;
 
 			spFldValue.BorderStyle = StatusBarPanelBorderStyle.Sunken;
@@ -823,6 +832,7 @@ namespace LORLANIX.MDAS
 			// scroll bar appears. A measured 15 gives 40.5, rounded to 40, so 42 is used. A
 			// measured 100 gives 134.
 			int newHeight=Convert.ToInt16(g.MeasureString(txtMainEntry.Text.ToString(), txtMainEntry.Font, txtMainEntry.Width).Height*1.1+24);
+			g.Dispose();
 			if (newHeight<43)
 			{
 				txtMainEntry.Height=42;

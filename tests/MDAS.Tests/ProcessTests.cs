@@ -168,7 +168,7 @@ namespace LORLANIX.MDAS.Tests
             var privacy = process.CreateNewLayer("Privacy");
             Assert.Equal("0", host.Data.FindLayerNumber(privacy.Name));
             Assert.Equal(1, process.CountOfPrivacyLayers);
-            Assert.Equal(privacy.Name, process.LayerControl.Layers[0].Name);
+            Assert.Same(process.LayerControl.Layers[0], privacy);
             Assert.Equal(new[] { privacy.Name, first.Name, third.Name }, process.LayerControl.Layers.Select(l => l.Name));
 
             process.ChangeActiveLayerByNumber("1");
@@ -220,6 +220,7 @@ namespace LORLANIX.MDAS.Tests
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             var server = new Thread(() =>
             {
+                for (int i = 0; i < 3; i++)
                 using (var client = listener.AcceptTcpClient())
                 using (var stream = client.GetStream())
                 {
@@ -228,10 +229,12 @@ namespace LORLANIX.MDAS.Tests
                     var reply = System.Text.Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 2\r\nConnection: close\r\n\r\nok");
                     stream.Write(reply, 0, reply.Length);
                 }
-            });
+            }) { IsBackground = true };
             server.Start();
             string page = $"http://127.0.0.1:{port}/chart.html";
-            Assert.True(host.Process.CheckWebPageExists(page));
+            // Checks of several pages on one host each give their connection back.
+            for (int i = 0; i < 3; i++)
+                Assert.True(host.Process.CheckWebPageExists(page));
             Assert.Equal(page, host.Process.CurrentFilePathName);
             server.Join(5000);
             listener.Stop();

@@ -192,6 +192,8 @@ namespace LORLANIX.MDAS.Tests
                 var thumbs = Find<Panel>(family, "pnlThumb").Controls.OfType<ImageXView>().ToList();
                 Assert.Equal(2, thumbs.Count);
                 Assert.Equal(20, thumbs[0].Image.ImageXData.Width);
+                family.LoadTree();
+                Assert.True(thumbs.All(t => t.IsDisposed));
 
                 tree.SelectedNode = xray;
                 typeof(MDASFamily).GetMethod("trvMain_DoubleClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(family, new object[] { tree, EventArgs.Empty });

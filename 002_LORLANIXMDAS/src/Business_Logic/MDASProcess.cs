@@ -139,8 +139,8 @@ namespace LORLANIX.MDAS.Business_Logic
 				{
 					InputDlg inputDlg = new InputDlg(dst1.GetResourceString(LORLANIX.MDAS.Global.M20GlobalVaribles.T_NO_MATCH),dst1);
 					string inputString = "";
-					// The dialog keeps reopening until its text is at least two characters long.
-					// Cancel does not leave the loop, and inputString changes only on OK.
+					// The dialog keeps reopening until a note of at least two characters is kept
+					// with OK. Cancel does not leave the loop, and inputString changes only on OK.
 					do
 					{
 						if (DialogResult.OK == inputDlg.ShowDialog())
@@ -148,7 +148,8 @@ namespace LORLANIX.MDAS.Business_Logic
 							inputString = inputDlg.InputText;
 						}
 					}
-					while (inputDlg.InputText.Length < 2);
+					while (inputString.Length < 2);
+					inputDlg.Dispose();
 					dst1.MDASScanNote = inputString;
 					// A new GUID groups every page that shares this scanning note.
 					dst1.MDASScanGroup = Guid.NewGuid().ToString();
@@ -255,28 +256,29 @@ namespace LORLANIX.MDAS.Business_Logic
 		/// </summary>
 		private void GetDocumentInformation()
 		{
-			FileStream fStream = new FileStream(filePath,FileMode.Open,FileAccess.Read);
-
-			//get the name
-			int lastIndex = filePath.LastIndexOf(@"\")+1;
-			fileName = filePath.Remove(0,lastIndex);
+			using (FileStream fStream = new FileStream(filePath,FileMode.Open,FileAccess.Read))
+			{
+				//get the name
+				int lastIndex = filePath.LastIndexOf(@"\")+1;
+				fileName = filePath.Remove(0,lastIndex);
 			
-			//get the extension
-			lastIndex = fileName.LastIndexOf(".")+1;
-			fileExtension = fileName.Remove(0,lastIndex);
+				//get the extension
+				lastIndex = fileName.LastIndexOf(".")+1;
+				fileExtension = fileName.Remove(0,lastIndex);
 
-			//get the size
-			fileSize = this.DisplayFileSize(fStream.Length);
+				//get the size
+				fileSize = this.DisplayFileSize(fStream.Length);
 			
 
-			//read the contents and store it into the image
-			byte[] contents = new Byte[fStream.Length];
-			// The whole file is read into memory in one buffer; Convert.ToInt32 throws for files
-			// of 2 GB or more.
-			fStream.Read(contents,0,Convert.ToInt32(fStream.Length));
-			fStream.Close();
+				//read the contents and store it into the image
+				byte[] contents = new Byte[fStream.Length];
+				// The whole file is read into memory in one buffer; Convert.ToInt32 throws for files
+				// of 2 GB or more, and the stream is closed either way.
+				fStream.Read(contents,0,Convert.ToInt32(fStream.Length));
+				fStream.Close();
 
-			currentFile = contents;
+				currentFile = contents;
+			}
 		
 		}
 		/// <summary>
@@ -774,9 +776,14 @@ namespace LORLANIX.MDAS.Business_Logic
 			if(this.myDibHandle!=System.IntPtr.Zero)
 				newLayer.Toolbar.ImageToolbarDefaults.DibHandle = this.myDibHandle;
 			// A privacy layer added after other layers must be moved to the front, so the set is
-			// rebuilt in data store order.
+			// rebuilt in data store order. The rebuilt controller holds copies, so the new layer
+			// and the save option are taken from it: the privacy layer is its selected first layer.
 			if (strLayerName == "Privacy" && CountOfAllLayers != 1)
+			{
 				LayerRebuild();
+				newLayer = layerControl.Layers.Selected();
+				m_saveOptions.SaveLayer = newLayer;
+			}
 			return newLayer;
 		}
 		/// <summary>
@@ -1180,6 +1187,7 @@ namespace LORLANIX.MDAS.Business_Logic
 					// real HTTP request made.
 					FileWebRequest webRequest = (FileWebRequest)WebRequest.Create(url.Replace("http","file"));
 					FileWebResponse webResponse =(FileWebResponse) webRequest.GetResponse();
+					webResponse.Close();
 					ret = true;
 				}
 				catch(Exception)
@@ -1209,6 +1217,7 @@ namespace LORLANIX.MDAS.Business_Logic
 			{
 				HttpWebRequest webRequest = (HttpWebRequest)WebRequest.Create(url);
 				HttpWebResponse webResponse = (HttpWebResponse)webRequest.GetResponse();
+				webResponse.Close();
 				ret = true;
 			}
 			catch(WebException webEx)

@@ -126,8 +126,9 @@ namespace LORLANIX.MDAS.User_Interface
 			grdUnlinked.Columns["ScanComment"].Width = dst1.GetUserSettings("Settings","MDAS_MDASFamily_grdUnlinked_ScanComment_CW",150);
 			grdUnlinked.Columns["ScanComment"].VisibleIndex = dst1.GetUserSettings("Settings","MDAS_MDASFamily_grdUnlinked_ScanComment_SO",3);
 
-			// The "G" format shows the general date with a long time.
+			// The "G" format shows the configured short date with a long time.
 			grdUnlinked.Columns["ActionDate"].FormatSpecifier = "G";
+			grdUnlinked.Columns["ActionDate"].FormatProvider = FormatDate;
 			grdUnlinked.Columns["ActionDate"].Title =dst1.GetResourceString(Global.M20GlobalVaribles.T_ACTION_DATE);
 			grdUnlinked.Columns["ActionDate"].Width = dst1.GetUserSettings("Settings","MDAS_MDASFamily_grdUnlinked_ActionDate_CW",150);
 			grdUnlinked.Columns["ActionDate"].VisibleIndex = dst1.GetUserSettings("Settings","MDAS_MDASFamily_grdUnlinked_ActionDate_SO",4);

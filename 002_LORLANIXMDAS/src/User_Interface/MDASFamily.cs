@@ -105,6 +105,7 @@ namespace LORLANIX.MDAS.User_Interface
 				if(chartInit != dr["UniversalID"].ToString())
 				{
 					chartInit = dr["UniversalID"].ToString();
+					groupInit = "";
 
 					chartNode		= trvMain.Nodes.Add(dr["ChartNumber"].ToString());
 					chartNode.ImageIndex = IMG_CHART;
@@ -249,6 +250,7 @@ namespace LORLANIX.MDAS.User_Interface
 			grdTree.Columns["ScanComment"].VisibleIndex		= dst1.GetUserSettings("Settings", "MDAS_MDASFamily_grdTree_ScanComment_SO", 7);
 
 			grdTree.Columns["ActionDate"].FormatSpecifier	= "G";
+			grdTree.Columns["ActionDate"].FormatProvider	= this.FormatDate;
 			grdTree.Columns["ActionDate"].Title		= dst1.GetResourceString(Global.M20GlobalVaribles.T_ACTION_DATE);
 			grdTree.Columns["ActionDate"].Width		= dst1.GetUserSettings("Settings", "MDAS_MDASFamily_grdTree_ActionDate_CW", 150);
 			grdTree.Columns["ActionDate"].VisibleIndex = dst1.GetUserSettings("Settings", "MDAS_MDASFamily_grdTree_ActionDate_SO", 8);
@@ -276,6 +278,8 @@ namespace LORLANIX.MDAS.User_Interface
 
 		private void PopulateThumb()
 		{
+			while (this.pnlThumb.Controls.Count > 0)
+				this.pnlThumb.Controls[0].Dispose();
 			this.pnlThumb.Controls.Clear();
 
 			int thumbX = -65;
