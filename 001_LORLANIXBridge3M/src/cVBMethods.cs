@@ -36,19 +36,18 @@ namespace LORLANIX.Bridge3M
         /// </summary>
         public static int InStr(int Position, string Buffer, char Target)
         {
-            int i = 0;
-            bool flag = false;
-            i = Position;
+            int i = Position;
+            bool found = false;
             for(; i < Buffer.Length; i++)
             {
                 if (Buffer[i] == Target)
                 {
-                    flag = true;
+                    found = true;
                     break;
                 }
             }
            
-            if (flag)
+            if (found)
             {
                 return i;
             }

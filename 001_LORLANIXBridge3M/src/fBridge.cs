@@ -27,7 +27,7 @@ namespace LORLANIX.Bridge3M
 
         [DllImport("KERNEL32.DLL", EntryPoint = "LoadLibrary")]
         public static extern int LoadLibrary(String lpLibFileName);
-        public int Codefinder;
+        public int CodeFinderInstance;
         public int DLLInstance;
         [DllImport("KERNEL32.DLL", EntryPoint = "FreeLibrary")]
         public static extern int FreeLibrary(int hLibModule);
@@ -79,14 +79,14 @@ namespace LORLANIX.Bridge3M
 
         private string GetAuthTagFolderName()
         {
-            string folerName = System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\WRBridge";
+            string folderName = System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "\\WRBridge";
 
-            if(Directory.Exists(folerName) == false)
+            if(Directory.Exists(folderName) == false)
             {
                 return "";
             }
 
-            return folerName;
+            return folderName;
         }
 
         /// <summary>
@@ -172,15 +172,15 @@ namespace LORLANIX.Bridge3M
             {
                 // A missing key or value throws here. The catch leaves the form open with the
                 // error status.
-                string dl;
-                using (RegistryKey keyName = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\3M\HIS\Interface", false))
+                string dllPath;
+                using (RegistryKey interfaceKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\3M\HIS\Interface", false))
                 {
-                    dl = keyName.GetValue("Cfint32DllPath").ToString();
+                    dllPath = interfaceKey.GetValue("Cfint32DllPath").ToString();
                 }
 
-                DLLInstance = LoadLibrary(dl);
+                DLLInstance = LoadLibrary(dllPath);
                 // Needs the window handle, which exists once Load runs.
-                Codefinder = nInitInstance(this.Handle.ToInt32(), CustomWindowMessage);
+                CodeFinderInstance = nInitInstance(this.Handle.ToInt32(), CustomWindowMessage);
                 
                 SendMessage(ReadWinRecsFile());
             }
@@ -198,7 +198,7 @@ namespace LORLANIX.Bridge3M
         {
             try
             {
-                nReleaseInstance(Codefinder);
+                nReleaseInstance(CodeFinderInstance);
                 FreeLibrary(DLLInstance);
             }
             catch
@@ -212,7 +212,7 @@ namespace LORLANIX.Bridge3M
         /// </summary>
         private void SendMessage(string message)
         {
-            if(Codefinder < 1)
+            if(CodeFinderInstance < 1)
             {
                 FinishedSession();
                 return;
@@ -220,7 +220,7 @@ namespace LORLANIX.Bridge3M
 
             if(message.Length > 0)
             {
-                nWritePacket(message, Codefinder);
+                nWritePacket(message, CodeFinderInstance);
             }
 
             ShowWaitStatus();
@@ -230,39 +230,31 @@ namespace LORLANIX.Bridge3M
         /// Rewrites the LF-separated reply with CRLF endings. Text after the last line feed is not
         /// copied. For example, "ERR:0\nA\nB" becomes "ERR:0\r\nA\r\n".
         /// </summary>
-        private void RecieveMessage()
+        private void ReceiveMessage()
         {
-            int num_a;
             int pos;
-            int tab_pos;
-            string retline;
-            char CharToFind;
+            int lineFeedPos;
             string retVal = "";
 
             
-            IntPtr strPtr = sReadPacket(Codefinder);
-            string s = System.Runtime.InteropServices.Marshal.PtrToStringAnsi(strPtr);
-            num_a = s.Length;
-            if (num_a > 0  )
+            IntPtr strPtr = sReadPacket(CodeFinderInstance);
+            string reply = Marshal.PtrToStringAnsi(strPtr);
+            if (reply.Length > 0)
             {
-                retVal = "";
                 pos = 0;
-                tab_pos = 1;
-                CharToFind = '\n';
                 do
                 {
                     //Find a line feed
-                    tab_pos = cVBMethods.InStr(pos, s, CharToFind);
+                    lineFeedPos = cVBMethods.InStr(pos, reply, '\n');
                     
-                    if ( tab_pos>0 )
+                    if ( lineFeedPos>0 )
                     {
                         
-                        retline = retVal + cVBMethods.Mid(s,pos,tab_pos - pos) + "\r\n";
-                        retVal = retline;
-                        pos = tab_pos + 1;
+                        retVal = retVal + cVBMethods.Mid(reply,pos,lineFeedPos - pos) + "\r\n";
+                        pos = lineFeedPos + 1;
                     }
                     
-                } while (tab_pos > 0);
+                } while (lineFeedPos > 0);
 
                 // Show error message
                 if(CheckError(retVal) == false)
@@ -286,7 +278,7 @@ namespace LORLANIX.Bridge3M
         {
             if (m.Msg == CustomWindowMessage)
             {
-                RecieveMessage();
+                ReceiveMessage();
             }
             else
             {
