@@ -52,7 +52,7 @@ namespace LORLANIX.Bridge3M
                 return null;
             }
 
-            return is64Bit ? (CodeFinder)new CodeFinder64Bit(dllPath) : new CodeFinder32Bit(dllPath);
+            return is64Bit ? new CodeFinder64Bit(dllPath) : new CodeFinder32Bit(dllPath);
         }
 
         private static string FindCodeFindDllPath(string CodeFindFolder, bool is64Bit)
@@ -103,25 +103,25 @@ namespace LORLANIX.Bridge3M
             string codeFindFolder = CheckForFolder(registryKey, "CodeFindExe") ?? CheckForFolder(registryKey, "Cfint32DllPath") ?? CheckForFolder(registryKey, "CfintDllPath");
             registryKey?.Close();
 
-            return codeFindFolder ?? null;
+            return codeFindFolder;
         }
 
         private static string CheckForFolder(RegistryKey registryKey, string valueName)
         {
-            string exePath = GetRegistryValue(registryKey, valueName);
-            if (exePath == null) return null;
+            string filePath = GetRegistryValue(registryKey, valueName);
+            if (filePath == null) return null;
 
             // Values may contain %VAR% references, which must be expanded before the existence
             // check.
-            exePath = Environment.ExpandEnvironmentVariables(exePath);
+            filePath = Environment.ExpandEnvironmentVariables(filePath);
 
-            if (!File.Exists(exePath))
+            if (!File.Exists(filePath))
             {
-                Log.Error($"Cannot find path for {valueName}: {exePath}");
+                Log.Error($"Cannot find path for {valueName}: {filePath}");
                 return null;
             }
 
-            string folderPath = Path.GetDirectoryName(exePath);
+            string folderPath = Path.GetDirectoryName(filePath);
 
             if (!Directory.Exists(folderPath))
             {
@@ -154,7 +154,7 @@ namespace LORLANIX.Bridge3M
 
             // The plain path is tried first, then the WOW6432Node path, where 32-bit software
             // registers on 64-bit Windows.
-            RegistryKey registryKey = Registry.LocalMachine.OpenSubKey($@"SOFTWARE\3M\HIS\Interface", writable: false);
+            RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\3M\HIS\Interface", writable: false);
 
             if (registryKey == null)
             {
@@ -162,16 +162,16 @@ namespace LORLANIX.Bridge3M
 
                 Log.Normal("Checking for registry key: SOFTWARE\\WOW6432Node\\3M\\HIS\\Interface");
 
-                registryKey = Registry.LocalMachine.OpenSubKey($@"SOFTWARE\WOW6432Node\3M\HIS\Interface", writable: false);
+                registryKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\WOW6432Node\3M\HIS\Interface", writable: false);
             }
 
             if (registryKey == null)
             {
-                Log.Error($"Registry key not found.");
+                Log.Error("Registry key not found.");
                 return null;
             }
 
-            Log.Normal($"Registry key found.");
+            Log.Normal("Registry key found.");
 
             return registryKey;
         }

@@ -82,7 +82,7 @@ namespace LORLANIX.Bridge3M
             CheckLogIsInitialized();
 
             var files = Directory.GetFiles(Path.GetDirectoryName(logFile), searchPattern).ToList();
-            if (files.Count() <= keep)
+            if (files.Count <= keep)
             {
                 return;
             }
@@ -90,7 +90,7 @@ namespace LORLANIX.Bridge3M
             // Deletes the first names in sorted order, which are the oldest only if names sort by
             // date. Example: 12 matches with keep 10 deletes the first 2.
             files.Sort();
-            foreach (var file in files.Take(files.Count() - keep).ToList())
+            foreach (var file in files.Take(files.Count - keep).ToList())
             {
                 DeleteFile(file);
             }
@@ -169,7 +169,7 @@ namespace LORLANIX.Bridge3M
         private static string FormatMessage(LogType type, string message)
         {
             // Padded to 9, the length of EXCEPTION, so messages start in one column.
-            string logType = $"{type}".ToUpper().PadRight(9);
+            string logType = type.ToString().ToUpper().PadRight(9);
 
             message = IndentMessage(message);
 

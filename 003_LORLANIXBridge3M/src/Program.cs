@@ -50,7 +50,7 @@ namespace LORLANIX.Bridge3M
             // kept.
             Log.DeleteOldLogs(@"bridge3m*.log", 10); // keep the last 10 log files
             Log.Normal("Initial directory: " + Environment.CurrentDirectory);
-            Log.Normal("Command line args: " + string.Join(",", new string[] { Environment.CommandLine }));
+            Log.Normal("Command line args: " + Environment.CommandLine);
             Log.LogProperties("Environment",
                 ("PELDERIO Bridge is 64 bit", Helper.Is64BitProcess()),
                 ("MachineName", Environment.MachineName),

@@ -2,8 +2,6 @@ using System;
 using System.IO;
 using System.Text;
 using System.Windows.Forms;
-using LORLANIX.Bridge3M;
-using LORLANIX.Bridge3M.Properties;
 
 namespace LORLANIX.Bridge3M
 {
@@ -16,7 +14,7 @@ namespace LORLANIX.Bridge3M
         /// Message id the coding tool sends back to this window. WndProc compares against it, so it
         /// must match what the tool posts.
         /// </summary>
-        private const int UMSG_CALLBACK = 1025;
+        private const int UMSG_CALLBACK = CodeFinder.CustomWindowMessage;
 
         private CodeFinder CodeFinder;
 
@@ -40,8 +38,8 @@ namespace LORLANIX.Bridge3M
             btnRelease.Click += BtnRelease_Click;
             btnSendWR.Click += BtnSendWR_Click;
 
-            string is64Bit = Helper.Is64BitProcess() ? "64 bit" : "32 bit";
-            this.Text = "LORLANIX 3-M Bridge" + $" ({is64Bit})";
+            string bitness = Helper.Is64BitProcess() ? "64 bit" : "32 bit";
+            this.Text = $"LORLANIX 3-M Bridge ({bitness})";
         }
 
         #endregion
@@ -166,30 +164,30 @@ namespace LORLANIX.Bridge3M
         /// Copies each newline-terminated line of the reply with \r\n endings, writes the result
         /// only if CheckError accepts it, then closes the form.
         /// </summary>
-        private void RecieveMessage()
+        private void ReceiveMessage()
         {
             int msgEnd = 1;
             int beginMsg = 0;
 
-            string readStr;
-            string strRead = CodeFinder.ReadPacket();
-            if (strRead.Length > 0)
+            string output;
+            string reply = CodeFinder.ReadPacket();
+            if (reply.Length > 0)
             {
-                readStr = "";
+                output = "";
                 do
                 {
-                    msgEnd = strRead.InStr(beginMsg, '\n');
+                    msgEnd = reply.InStr(beginMsg, '\n');
                     if (msgEnd > 0)
                     {
-                        readStr += strRead.Mid(beginMsg, msgEnd - beginMsg) + "\r\n";
+                        output += reply.Mid(beginMsg, msgEnd - beginMsg) + "\r\n";
                         beginMsg = msgEnd + 1;
                     }
                 }
                 while (msgEnd > 0);
 
-                if (!CheckError(readStr))
+                if (!CheckError(output))
                 {
-                    WriteThreeMFile(readStr);
+                    WriteThreeMFile(output);
                 }
             }
             else
@@ -213,7 +211,7 @@ namespace LORLANIX.Bridge3M
         {
             if (m.Msg == UMSG_CALLBACK)
             {
-                RecieveMessage();
+                ReceiveMessage();
             }
             else
             {
