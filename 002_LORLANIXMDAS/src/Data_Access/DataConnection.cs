@@ -8,7 +8,7 @@ namespace LORLANIX.MDAS.Data_Access
 {
 	public class DataConnection
 	{
-        private string dataSource;  //Server name
+        private string connectionString;
         private string connectionError;
         private string userName;
         private string userPassword;
@@ -88,10 +88,10 @@ namespace LORLANIX.MDAS.Data_Access
             {
                 if (conn.State != ConnectionState.Open )
                 {
-                    dataSource = "Data Source=" + serverName + ";Initial Catalog=" +
+                    connectionString = "Data Source=" + serverName + ";Initial Catalog=" +
                         databaseName + ";Persist Security Info=True;User ID=" + serverLoginName +
                         ";Password=" + serverLoginPassword;
-                    conn.ConnectionString = dataSource;
+                    conn.ConnectionString = connectionString;
                     conn.Open();
                 }
                 connectionError = "";
@@ -99,7 +99,7 @@ namespace LORLANIX.MDAS.Data_Access
             }
             catch (Exception ex)
             {
-                connectionError = ex.Message.ToString();
+                connectionError = ex.Message;
             }
             return (conn);
         }
@@ -114,16 +114,16 @@ namespace LORLANIX.MDAS.Data_Access
         {
             if (conn2.State == System.Data.ConnectionState.Open)
             {
-                if (conn2.Database.ToString() != DBName || conn2.DataSource.ToString() != Server)
+                if (conn2.Database != DBName || conn2.DataSource != Server)
                     conn2.Close();
             }
 
             if (conn2.State != System.Data.ConnectionState.Open)
             {
-                dataSource = "Data Source=" + Server + ";Initial Catalog=" +
+                connectionString = "Data Source=" + Server + ";Initial Catalog=" +
                     DBName + ";Persist Security Info=True;User ID=" + serverLoginName +
                     ";Password=" + serverLoginPassword;
-                conn2.ConnectionString = dataSource;
+                conn2.ConnectionString = connectionString;
                 conn2.Open();
             }
             return (conn2);
