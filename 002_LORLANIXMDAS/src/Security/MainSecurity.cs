@@ -63,12 +63,10 @@ namespace LORLANIX.MDAS.Security
 		{
 			get
 			{
-				bool Value = false;
 				// The PermitDAS levels are cumulative: 2 grants access, 3 save, 4 add, 5 print, 6
 				// export. A user at 4, for example, can access, save and add, but cannot print or
 				// export.
-				if (Convert.ToInt16(dvSecurity[0]["PermitDAS"].ToString()) >= 2) Value = true;
-				return Value;
+				return Convert.ToInt16(dvSecurity[0]["PermitDAS"].ToString()) >= 2;
 			}
 		}
 
@@ -76,9 +74,7 @@ namespace LORLANIX.MDAS.Security
 		{
 			get
 			{
-				bool Value = false;
-				if (Convert.ToInt16(dvSecurity[0]["PermitDAS"].ToString()) >= 3) Value = true;
-				return Value;
+				return Convert.ToInt16(dvSecurity[0]["PermitDAS"].ToString()) >= 3;
 			}
 		}
 
@@ -86,9 +82,7 @@ namespace LORLANIX.MDAS.Security
 		{
 			get
 			{
-				bool Value = false;
-                if (Convert.ToInt16(dvSecurity[0]["PermitDAS"].ToString()) >= 4) Value = true;
-				return Value;
+				return Convert.ToInt16(dvSecurity[0]["PermitDAS"].ToString()) >= 4;
 			}
 		}
 
@@ -96,9 +90,7 @@ namespace LORLANIX.MDAS.Security
 		{
 			get
 			{
-				bool Value = false;
-                if (Convert.ToInt16(dvSecurity[0]["PermitDAS"].ToString()) >= 5) Value = true;
-				return Value;
+				return Convert.ToInt16(dvSecurity[0]["PermitDAS"].ToString()) >= 5;
 			}
 		}
 
@@ -106,9 +98,7 @@ namespace LORLANIX.MDAS.Security
 		{
 			get
 			{
-				bool Value = false;
-                if (Convert.ToInt16(dvSecurity[0]["PermitDAS"].ToString()) >= 6) Value = true;
-				return Value;
+				return Convert.ToInt16(dvSecurity[0]["PermitDAS"].ToString()) >= 6;
 			}
 		}
 
@@ -116,10 +106,8 @@ namespace LORLANIX.MDAS.Security
 		{
 			get
 			{
-				bool Value = false;
                 // Save and delete of a layer both need level 3, while adding needs 4.
-                if (Convert.ToInt16(dvSecurity[0]["PermitMDASLayer"].ToString()) >= 3) Value = true;
-				return Value;
+				return Convert.ToInt16(dvSecurity[0]["PermitMDASLayer"].ToString()) >= 3;
 			}
 		}
 
@@ -127,9 +115,7 @@ namespace LORLANIX.MDAS.Security
 		{
 			get
 			{
-				bool Value = false;
-                if (Convert.ToInt16(dvSecurity[0]["PermitMDASLayer"].ToString()) >= 4) Value = true;
-				return Value;
+				return Convert.ToInt16(dvSecurity[0]["PermitMDASLayer"].ToString()) >= 4;
 			}
 		}
 
@@ -138,9 +124,7 @@ namespace LORLANIX.MDAS.Security
 		{
 			get
 			{
-				bool Value = false;
-				if (Convert.ToInt16(dvSecurity[0]["PermitMDASLayer"].ToString()) >= 3) Value = true;
-				return Value;
+				return Convert.ToInt16(dvSecurity[0]["PermitMDASLayer"].ToString()) >= 3;
 			}
 		}
 
@@ -149,11 +133,9 @@ namespace LORLANIX.MDAS.Security
 		{
 			get
 			{
-				bool Value = false;
                 // The privacy thresholds match the layer thresholds: 3 to save or delete, 4 to
                 // add.
-                if (Convert.ToInt16(dvSecurity[0]["PermitMDASPrivacy"].ToString()) >= 3) Value = true;
-				return Value;
+				return Convert.ToInt16(dvSecurity[0]["PermitMDASPrivacy"].ToString()) >= 3;
 			}
 		}
 	
@@ -162,9 +144,7 @@ namespace LORLANIX.MDAS.Security
 		{
 			get
 			{
-				bool Value = false;
-                if (Convert.ToInt16(dvSecurity[0]["PermitMDASPrivacy"].ToString()) >= 4) Value = true;
-				return Value;
+				return Convert.ToInt16(dvSecurity[0]["PermitMDASPrivacy"].ToString()) >= 4;
 			}
 		}
 
@@ -173,9 +153,7 @@ namespace LORLANIX.MDAS.Security
 		{
 			get
 			{
-				bool Value = false;
-				if (Convert.ToInt16(dvSecurity[0]["PermitMDASPrivacy"].ToString()) >= 3) Value = true;
-				return Value;
+				return Convert.ToInt16(dvSecurity[0]["PermitMDASPrivacy"].ToString()) >= 3;
 			}
 		} 
 
@@ -183,11 +161,9 @@ namespace LORLANIX.MDAS.Security
 		{
 			get
 			{
-				bool Value = false;
 				// This flag is an exact match on 1, not a threshold. Any other value, 2 included,
 				// denies locking.
-				if (Convert.ToInt16(dvSecurity[0]["MDASRecordLock"].ToString()) == (short)1) Value = true;
-				return Value;
+				return Convert.ToInt16(dvSecurity[0]["MDASRecordLock"].ToString()) == 1;
 			}
 		}
 
