@@ -7,9 +7,7 @@ using System.Data.SqlClient;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 using System.Text;
-using LORLANIX.MDAS.Data_Access;
 using LORLANIX.MDAS.Global;
-using CrystalDecisions;
 
 namespace LORLANIX.MDAS.Data_Access {
 	public class MainDataAccess : LORLANIX.MDAS.Global.M20GlobalVaribles {
@@ -233,8 +231,6 @@ namespace LORLANIX.MDAS.Data_Access {
 		private void GetLookups(DataRowView myDRV, string SearchCode) {
 		// This is just a case statement to call the rest of the fucntion
 		// using a stub file.
-			string LU_ID = myDRV["DataType"].ToString();
-
 			switch (myDRV["DataType"].ToString()) {
 				case "26":
 				case "50":
@@ -254,9 +250,7 @@ namespace LORLANIX.MDAS.Data_Access {
 			DataSet dsLU = new DataSet();
 			this.RePopulateDataset(SearchString, this.daLookups, dsLU, "LookupGeneral");
 			int iCount = dsLU.Tables["LookupGeneral"].Rows.Count;
-			DataRow myDR;
 			if (iCount == 1) {
-				myDR = dsLU.Tables["LookupGeneral"].Rows[0];
 				this.ChangeFieldValue(myDRV["FieldID"].ToString(), myDRV["FieldOcc"].ToString(), dsLU.Tables[0].Rows[0]["Code"].ToString(), dsLU.Tables[0].Rows[0]["DisplayText"].ToString());
 
 				lookupCount = 1;
@@ -265,7 +259,6 @@ namespace LORLANIX.MDAS.Data_Access {
 				this.RePopulateDataset(SearchString2, this.daLookups, dsLU, "LookupGeneral");
 				iCount = dsLU.Tables["LookupGeneral"].Rows.Count;
 				if (iCount == 1) {
-					myDR = dsLU.Tables["LookupGeneral"].Rows[0];
 					this.ChangeFieldValue(myDRV["FieldID"].ToString(), myDRV["FieldOcc"].ToString(), dsLU.Tables[0].Rows[0]["Code"].ToString(), dsLU.Tables[0].Rows[0]["DisplayText"].ToString());
 				
 					lookupCount = 1;
@@ -449,26 +442,25 @@ namespace LORLANIX.MDAS.Data_Access {
 				dvMain.Table.Rows.Add(myDR);
 			
 				foundRows = dvMain.FindRows(  new Object[] { FKey, Occurrence});
-				changefieldValue(FKey, Occurrence, NewValue, foundRows);
+				changeFoundRows(FKey, Occurrence, NewValue, foundRows);
 
 			}
 			else {
-				changefieldValue(FKey, Occurrence, NewValue, foundRows);
+				changeFoundRows(FKey, Occurrence, NewValue, foundRows);
 			}
 			
 			return foundRows;
 
 		}
-		private void changefieldValue(string FKey, string Occurrence, string NewValue, DataRowView[] foundRows) {
+		private void changeFoundRows(string FKey, string Occurrence, string NewValue, DataRowView[] foundRows) {
 			
 
 			for (int countRows = 0; countRows < foundRows.Length; countRows++) {
 				DataRowView myDRV = foundRows[countRows];	
-				string str_RecordSelect = myDRV["SystemTable"].ToString();
-				string strColumn = myDRV["SystemName"].ToString();
+				string systemTable = myDRV["SystemTable"].ToString();
 
 				// CIHI - Looks for Record, if not exists, creates a record. Depends on your sequence
-				if (this.dsRawData.Tables[str_RecordSelect].Rows.Count < Convert.ToInt16(Occurrence)){
+				if (this.dsRawData.Tables[systemTable].Rows.Count < Convert.ToInt16(Occurrence)){
 					DataRow myDR = dsRawData.Tables[myDRV["SystemTable"].ToString()].NewRow();
 				    myDR["ID"] = recordID;
 					if (myDRV["MultipleIndex"].ToString() != "0") {
@@ -700,9 +692,9 @@ namespace LORLANIX.MDAS.Data_Access {
 			foreach (DataRowView myDRV in myRSArray) {
 				strRecordSelect = "Select * from " + myDRV["SystemTable"].ToString()  + " where ID = '" + recordID + "'";
 				tableIDint = Convert.ToInt16(myDRV["SystemTableID"].ToString());
-				SqlCommand da_StudyEvent = new SqlCommand(strRecordSelect, dcMain.MainConnection());
+				SqlCommand selectCommand = new SqlCommand(strRecordSelect, dcMain.MainConnection());
 				daArray[tableIDint] = new SqlDataAdapter ();
-				daArray[tableIDint].SelectCommand = da_StudyEvent;
+				daArray[tableIDint].SelectCommand = selectCommand;
 				daArray[tableIDint].Fill(dsRawData, myDRV["SystemTable"].ToString());
 
 				cb[tableIDint] = new SqlCommandBuilder(daArray[tableIDint]);
@@ -710,7 +702,7 @@ namespace LORLANIX.MDAS.Data_Access {
 		}
 
 		public DataView LoadRecordData() {
-			DataView myDV = new DataView();      // Current view and bind that to the display manager.
+			DataView myDV;      // Current view and bind that to the display manager.
 			recordLoading = true;
 		
 			myDV = PopulateRawData();
@@ -724,14 +716,14 @@ namespace LORLANIX.MDAS.Data_Access {
 
 		private void LoadResourceMessages() {
 			//Resource Message
-			string SQL3 = "select MessageKey, MessageType, MessageText, ResponseType from MG_Messages";
-			RePopulateDataset(SQL3, daMainLayout, dsMainLayout, "MessageStrings");
+			string SQL = "select MessageKey, MessageType, MessageText, ResponseType from MG_Messages";
+			RePopulateDataset(SQL, daMainLayout, dsMainLayout, "MessageStrings");
 		}
 
 		private void LoadResourceStrings() {
 			//Resource Message
-			string SQL3 = "select * from U_ResourceStrings";
-			RePopulateDataset(SQL3, daMainLayout, dsMainLayout, "ResourceStrings");
+			string SQL = "select * from U_ResourceStrings";
+			RePopulateDataset(SQL, daMainLayout, dsMainLayout, "ResourceStrings");
 		}
 		
 		private DataView PopulateRawData() {
@@ -795,10 +787,10 @@ namespace LORLANIX.MDAS.Data_Access {
 
 					// Inefficient since this means that it goes through every single field
 
-					DataView table2 = new DataView(this.dsRawData.Tables[myDRV["SystemTable"].ToString()], "", "Occurrence", DataViewRowState.CurrentRows);
-					int iFoundInList = table2.Find(myDRV["FieldOcc"].ToString());
+					DataView occurrenceView = new DataView(this.dsRawData.Tables[myDRV["SystemTable"].ToString()], "", "Occurrence", DataViewRowState.CurrentRows);
+					int iFoundInList = occurrenceView.Find(myDRV["FieldOcc"].ToString());
 					if (iFoundInList != -1)
-						myData = table2[iFoundInList][myDRV["SystemName"].ToString()].ToString();
+						myData = occurrenceView[iFoundInList][myDRV["SystemName"].ToString()].ToString();
 				}
 
 			}	
@@ -807,11 +799,11 @@ namespace LORLANIX.MDAS.Data_Access {
 			if (myData != "")	{								
 				if (myDRV["LookupTable"].ToString() == "") {
 					if (myDRV["DataType"].ToString() == "15")
-						myDRV["Data entered"] = Convert.ToDateTime(myData.ToString()).ToString("HH:mm");
+						myDRV["Data entered"] = Convert.ToDateTime(myData).ToString("HH:mm");
 					else if (myDRV["DataType"].ToString() == "11")
-						myDRV["Data entered"] = Convert.ToDateTime(myData.ToString()).ToString("yyyy/MM/dd");
+						myDRV["Data entered"] = Convert.ToDateTime(myData).ToString("yyyy/MM/dd");
 					else
-						myDRV["Data entered"] = myData.ToString ();
+						myDRV["Data entered"] = myData;
 						
 				}
 				else {	
@@ -1006,8 +998,7 @@ namespace LORLANIX.MDAS.Data_Access {
 
 						VisitID = "";
 						
-						InputDlg myIn;
-						myIn = new InputDlg(GetSystemString(T_NO_MATCH), this);
+						InputDlg myIn = new InputDlg(GetSystemString(T_NO_MATCH), this);
 						string myInput = "";
 
 						do {
@@ -1047,8 +1038,7 @@ namespace LORLANIX.MDAS.Data_Access {
 		}
 
 		public DataView FindLayerSet() {
-			DataView myLayerDV = new DataView();
-			myLayerDV = dsMDASLayerInfo.Tables["LayerInfo"].DefaultView;
+			DataView myLayerDV = dsMDASLayerInfo.Tables["LayerInfo"].DefaultView;
 			myLayerDV.Sort = "LayerNumber";
 			return myLayerDV;
 		}
@@ -1070,22 +1060,21 @@ namespace LORLANIX.MDAS.Data_Access {
 
 			// Loads the images connected to the patient 
 						
-			string serverName;
 			string databaseName;
-			string MyPatID = "";
-			byte[] img = new byte[0];
+			string serverName;
+			string documentTypeFilter = "";
 
 			// MDAS_DocType is a logical clause that finds the type of document: scanned/layer/unknown
 			
-			if (mdasDocType == g_MDASDocumentType.Scanned.ToString()) MyPatID = "AppID = " + ApplicationID + " and [Data entered] = '22' and FieldID = '4813'";
-			else if (mdasDocType == g_MDASDocumentType.Layer.ToString()) MyPatID = "AppID = " + ApplicationID + " and [Data entered] = '21' and FieldID = '4813'";
-			else if (mdasDocType == g_MDASDocumentType.Unknown.ToString()) MyPatID = "AppID = " + ApplicationID + " and [Data entered] = '20' and FieldID = '4813'";
+			if (mdasDocType == g_MDASDocumentType.Scanned.ToString()) documentTypeFilter = "AppID = " + ApplicationID + " and [Data entered] = '22' and FieldID = '4813'";
+			else if (mdasDocType == g_MDASDocumentType.Layer.ToString()) documentTypeFilter = "AppID = " + ApplicationID + " and [Data entered] = '21' and FieldID = '4813'";
+			else if (mdasDocType == g_MDASDocumentType.Unknown.ToString()) documentTypeFilter = "AppID = " + ApplicationID + " and [Data entered] = '20' and FieldID = '4813'";
 
-			DataView myDAVI = new DataView(dvMain.Table, MyPatID, "Header_User", DataViewRowState.CurrentRows);
+			DataView documentTypeRows = new DataView(dvMain.Table, documentTypeFilter, "Header_User", DataViewRowState.CurrentRows);
 
 			string strSql;
-			if (myDAVI.Count != 0) {
-				DataRowView myRow = FindRow ("4812", myDAVI[0]["FieldOcc"].ToString()); // Finds DocType in repository  (document id for sceand images)
+			if (documentTypeRows.Count != 0) {
+				DataRowView myRow = FindRow ("4812", documentTypeRows[0]["FieldOcc"].ToString()); // Finds DocType in repository  (document id for sceand images)
 
 				// Sets up the variable with the appropriate GUID
 
@@ -1107,20 +1096,20 @@ namespace LORLANIX.MDAS.Data_Access {
 
 			DataRowView myrow1 = FindRow("4810", "1");
 			DataRowView myrow2 = FindRow("4811", "1");
-			serverName = myrow1["Data entered"].ToString();
-			databaseName = myrow2["Data entered"].ToString();
+			databaseName = myrow1["Data entered"].ToString();
+			serverName = myrow2["Data entered"].ToString();
 
-
-			if (serverName == "") {
-				serverName = dcMain.DatabaseName.ToString();}
 
 			if (databaseName == "") {
-				databaseName = dcMain.ServerName.ToString();}
-			
-			SqlCommand mySQLC = new SqlCommand (strSql.ToString());
+				databaseName = dcMain.DatabaseName;}
 
-			if ((serverName.ToString() != dcMain.DatabaseName.ToString()) || (databaseName != dcMain.ServerName.ToString())) {
-				mySQLC.Connection = dcMain.QuickConnection (serverName.ToString(), databaseName.ToString());
+			if (serverName == "") {
+				serverName = dcMain.ServerName;}
+			
+			SqlCommand mySQLC = new SqlCommand (strSql);
+
+			if ((databaseName != dcMain.DatabaseName) || (serverName != dcMain.ServerName)) {
+				mySQLC.Connection = dcMain.QuickConnection (databaseName, serverName);
 			}
 			else {
 				mySQLC.Connection = dcMain.MainConnection();}
@@ -1130,13 +1119,12 @@ namespace LORLANIX.MDAS.Data_Access {
 			daMDAS.Fill(this.dsMDASImage, "Images");
 
 			
-			string documentType = ""; // used to load the correct document
-			if (mdasDocType == g_MDASDocumentType.Scanned.ToString()) documentType = this.mdasDocumentID;
-			else if (mdasDocType == g_MDASDocumentType.Layer.ToString()) documentType = this.mdasLayerID;
-			else if (mdasDocType == g_MDASDocumentType.Unknown.ToString()) documentType = this.mdasDocumentID;
+			string documentID = ""; // used to load the correct document
+			if (mdasDocType == g_MDASDocumentType.Scanned.ToString()) documentID = this.mdasDocumentID;
+			else if (mdasDocType == g_MDASDocumentType.Layer.ToString()) documentID = this.mdasLayerID;
+			else if (mdasDocType == g_MDASDocumentType.Unknown.ToString()) documentID = this.mdasDocumentID;
 
-            img = this.ReLoadImage(documentType);
-			return img;
+            return this.ReLoadImage(documentID);
 		}
 
 		public byte[] ReLoadImage (string DocumentID) {
@@ -1150,7 +1138,7 @@ namespace LORLANIX.MDAS.Data_Access {
 			}
 
 			this.dsMDASImage.Tables["Images"].DefaultView.Sort = "ID";
-			DataRowView[] foundRow = this.dsMDASImage.Tables["Images"].DefaultView.FindRows((object) DocumentID);
+			DataRowView[] foundRow = this.dsMDASImage.Tables["Images"].DefaultView.FindRows(DocumentID);
 			foreach (DataRowView myDRV in foundRow) {
                 img = (byte[])myDRV["ImgData"];
 			}
@@ -1201,7 +1189,7 @@ namespace LORLANIX.MDAS.Data_Access {
 			
 			string strSQL = "SELECT * from tMDAS_LayerInfo where RecordID = '" + recordID + "'";
 			this.dsMDASLayerInfo.Clear();
-			RePopulateDataset(strSQL.ToString(), daMDASLayerInfo, dsMDASLayerInfo, "LayerInfo", cbDASImageInfo);
+			RePopulateDataset(strSQL, daMDASLayerInfo, dsMDASLayerInfo, "LayerInfo", cbDASImageInfo);
 			
 		}
 
@@ -1212,11 +1200,11 @@ namespace LORLANIX.MDAS.Data_Access {
 
 			DeleteLockedMDASRecord();
 
-			bool MDASRecordLocked = false;
+			bool recordLocked = false;
 			string strSQL = "SELECT * from tMDAS_Record_Lock where RecordID = '" + recordID + "'";
 
 			this.dsRecordLocking = new DataSet();
-			RePopulateDataset(strSQL.ToString(), daRecordLocking, dsRecordLocking, "LockedRecord", cbRecordLocking);
+			RePopulateDataset(strSQL, daRecordLocking, dsRecordLocking, "LockedRecord", cbRecordLocking);
 			if (this.dsRecordLocking.Tables["LockedRecord"].Rows.Count == 0) {
 				DataRow myDR = this.dsRecordLocking.Tables["LockedRecord"].NewRow();
 				myDR["RecordID"] = recordID;
@@ -1225,20 +1213,20 @@ namespace LORLANIX.MDAS.Data_Access {
 				this.dsRecordLocking.Tables["LockedRecord"].Rows.Add(myDR);
 				this.daRecordLocking.Update(this.dsRecordLocking, "LockedRecord");
 			}
-			else MDASRecordLocked = true;
+			else recordLocked = true;
 
-			return MDASRecordLocked;
+			return recordLocked;
 		}
 
 		public bool MDASRecordLocked() {
 
-			bool MDASRecordLocked = false;
+			bool recordLocked = false;
 			string strSQL = "SELECT * from tMDAS_Record_Lock where RecordID = '" + recordID + "' and UserID <> " + WRUserID;
 			this.dsRecordLocking = new DataSet();
-			RePopulateDataset(strSQL.ToString(), daRecordLocking, dsRecordLocking, "LockedRecord", cbRecordLocking);
-			if (this.dsRecordLocking.Tables["LockedRecord"].Rows.Count != 0) MDASRecordLocked = true;
+			RePopulateDataset(strSQL, daRecordLocking, dsRecordLocking, "LockedRecord", cbRecordLocking);
+			if (this.dsRecordLocking.Tables["LockedRecord"].Rows.Count != 0) recordLocked = true;
 
-			return MDASRecordLocked;
+			return recordLocked;
 		}
 
 		public void CopyDocuments (string OldID) {
@@ -1257,7 +1245,7 @@ namespace LORLANIX.MDAS.Data_Access {
 
 		private void DeleteLockedMDASRecord() {
 			string strSQL = "delete tMDAS_Record_Lock where UserID = " + WRUserID;
-			SqlCommand myCommand = new SqlCommand (strSQL.ToString(), dcMain.MainConnection() );
+			SqlCommand myCommand = new SqlCommand (strSQL, dcMain.MainConnection() );
 			myCommand.ExecuteNonQuery();
 		}
 
@@ -1388,7 +1376,6 @@ namespace LORLANIX.MDAS.Data_Access {
 
 			//Searches for an extra ID
 
-			DataView myDV = new System.Data.DataView();
 			string SQL = "select top 1 id from tmdas_record where universalid = @UniversalID";
 
 			DataSet myGeneralDs = new DataSet();
@@ -1423,7 +1410,6 @@ namespace LORLANIX.MDAS.Data_Access {
 
 			//takes the visit from the bar code of a WR date
 			bool Result = false;
-			DataView myDV = new System.Data.DataView();
 
 			string SQL = "SELECT TOP 1 ID FROM dbo.tMDAS_Record WHERE (UniversalID = @UniversalID)";
 
@@ -1431,7 +1417,6 @@ namespace LORLANIX.MDAS.Data_Access {
 			SqlCommand mySQLC = new SqlCommand (SQL);
 			mySQLC.Parameters.AddWithValue("@UniversalID", WRUniversalID ?? "");
 			this.FillDataset(mySQLC, this.daLookups, myGeneralDS, "SearcWRRecord");
-			myDV = myGeneralDS.Tables[0].DefaultView;
 			if (myGeneralDS.Tables["SearcWRRecord"].Rows.Count == 1) {
 				recordID = myGeneralDS.Tables["SearcWRRecord"].Rows[0]["ID"].ToString();
 				Result = true;
@@ -1571,12 +1556,12 @@ namespace LORLANIX.MDAS.Data_Access {
 			if (this.FindFieldDataEntered("4800", "1") != "" & this.FindFieldOriginal("4818", "1") != "") {
 
 				string SQL = "Update tMDAS_Record set UniversalID = " + this.FindFieldRAWData("4800", "1") + " where ID in (select ID from tMDAS_Document_OrphenInfo where ScanGroup = '" + this.FindFieldDataEntered("4817", "1") + "')";
-				SqlCommand myCommand = new SqlCommand (SQL.ToString(), dcMain.MainConnection() );
+				SqlCommand myCommand = new SqlCommand (SQL, dcMain.MainConnection() );
 				myCommand.ExecuteNonQuery();
 
 				//Deletes orphen record from MAS
 				SQL = "delete tMDAS_Document_OrphenInfo where ScanGroup = '" + this.FindFieldDataEntered("4817", "1") + "' or ScanComment = ''" ;
-				myCommand = new SqlCommand (SQL.ToString(), dcMain.MainConnection() );
+				myCommand = new SqlCommand (SQL, dcMain.MainConnection() );
 				myCommand.ExecuteNonQuery();
 			}
 
@@ -1658,10 +1643,10 @@ namespace LORLANIX.MDAS.Data_Access {
 			else if (documentType == g_MDASDocumentType.Layer) documentID = this.mdasLayerID;
 
 			this.dsMDASImage.Tables["Images"].DefaultView.Sort = "ID";
-			DataRowView[] foundRows = this.dsMDASImage.Tables["Images"].DefaultView.FindRows((object) documentID);
+			DataRowView[] foundRows = this.dsMDASImage.Tables["Images"].DefaultView.FindRows(documentID);
 
             foreach (DataRowView foundRow in foundRows) {
-				foundRow["ImgData"] = (byte[]) currentImage;
+				foundRow["ImgData"] = currentImage;
 				this.saveDocuments(updateType);
 
 			}
@@ -1673,7 +1658,7 @@ namespace LORLANIX.MDAS.Data_Access {
 
 			string strSQL = "SELECT * from [W_CustomUserSettingsMDAS] where UserID = " + WRUserID;
 			this.dsUserSettings.Clear();
-			RePopulateDataset(strSQL.ToString(), daUserSettings, dsUserSettings, "UserSettings", cbDASDocking);
+			RePopulateDataset(strSQL, daUserSettings, dsUserSettings, "UserSettings", cbDASDocking);
 		}
 
         
@@ -1858,7 +1843,7 @@ namespace LORLANIX.MDAS.Data_Access {
 				string firstImageID = "";
 					string strSql = "select [DocumentID] from dbo.tMDAS_Document_Record_Link where [ID] = @RecordID and DocumentType = 22";
 
-				SqlCommand mySQLC = new SqlCommand (strSql.ToString());
+				SqlCommand mySQLC = new SqlCommand (strSql);
 				mySQLC.Parameters.AddWithValue("@RecordID", RecordID ?? "");
 				SqlDataAdapter myDA = new SqlDataAdapter();
 				DataSet myDS = new DataSet();
@@ -1873,7 +1858,7 @@ namespace LORLANIX.MDAS.Data_Access {
 
 					//Gets an image for the thumbnail
 					strSql = "select [ID], [ImgData] from dbo.tMDAS_Document where [ID] = '" + firstImageID + "'";
-					SqlCommand mySQLJ = new SqlCommand (strSql.ToString());
+					SqlCommand mySQLJ = new SqlCommand (strSql);
 					SqlDataAdapter myDA1 = new SqlDataAdapter();
 					DataSet myDS1 = new DataSet();
 					mySQLJ.Connection = this.dcMain.MainConnection();
@@ -1882,7 +1867,7 @@ namespace LORLANIX.MDAS.Data_Access {
 					myDA1.Fill(myDS1, "Image");
 					if (myDS1.Tables[0].Rows.Count != 0) {
 						myDS1.Tables[0].DefaultView.Sort = "[ID]";
-						DataRowView[] foundRows = myDS1.Tables[0].DefaultView.FindRows((object) firstImageID);
+						DataRowView[] foundRows = myDS1.Tables[0].DefaultView.FindRows(firstImageID);
 
                         foreach (DataRowView foundRow in foundRows) {
 							imageData = (byte[])foundRow["ImgData"];
@@ -1905,7 +1890,7 @@ namespace LORLANIX.MDAS.Data_Access {
 			// Finds LookUp ID
 			string strSql = "select [SensitivityLevel] from dbo.[LLU_MDAS_Group_Sensitivity] where [LUCode] = @LUCode";
 
-			SqlCommand mySQLC = new SqlCommand (strSql.ToString());
+			SqlCommand mySQLC = new SqlCommand (strSql);
 			mySQLC.Parameters.AddWithValue("@LUCode", GroupID);
 			SqlDataAdapter myDA = new SqlDataAdapter();
 			DataSet myDS = new DataSet();
@@ -1922,7 +1907,7 @@ namespace LORLANIX.MDAS.Data_Access {
 
 				// Find Lookup ID's Description
 				strSql = "select [DisplayCode] from dbo.[LU_CodeFile] where [LookUpID] = 74 and [Code] = " + SensitivityLevelCode;
-				SqlCommand mySQLJ = new SqlCommand (strSql.ToString());
+				SqlCommand mySQLJ = new SqlCommand (strSql);
 				SqlDataAdapter myDA1 = new SqlDataAdapter();
 				DataSet myDS1 = new DataSet();
 				mySQLJ.Connection = this.dcMain.MainConnection();
@@ -1971,11 +1956,11 @@ namespace LORLANIX.MDAS.Data_Access {
 					
 			//Strips the help file name from the valid dependencies.
 			string SQL = "select depname from M_VersionMDASDep where depname like '%.chm'";
-			DataSet mydscrystal = new DataSet();
+			DataSet mydsHelp = new DataSet();
 			SqlDataAdapter SQLData = new SqlDataAdapter();
-			RePopulateDataset(SQL.ToString(), SQLData, mydscrystal, "MDASHelp");
-			DataView myDVcrystal = mydscrystal.Tables["MDASHelp"].DefaultView;
-			string MDASHelpFile = myDVcrystal[0][0].ToString();
+			RePopulateDataset(SQL, SQLData, mydsHelp, "MDASHelp");
+			DataView myDVHelp = mydsHelp.Tables["MDASHelp"].DefaultView;
+			string MDASHelpFile = myDVHelp[0][0].ToString();
 			return MDASHelpFile;
 		}
 
@@ -1992,9 +1977,7 @@ namespace LORLANIX.MDAS.Data_Access {
 
 		public CrystalDecisions.Shared.ConnectionInfo GetCrystalConnection() {
 			
-			CrystalDecisions.Shared.ConnectionInfo crystalConnection = new CrystalDecisions.Shared.ConnectionInfo();
-			crystalConnection = dcMain.GetCrystalConnection();
-			return crystalConnection ;
+			return dcMain.GetCrystalConnection();
 		}
 
 
