@@ -86,7 +86,7 @@ namespace LORLANIX.MDAS.Business_Logic
 				//loop through the returned barcode values
 				for (int i = 0; i < results.Length; i++)
 				{
-					Result sbarCode = (Result)results.GetValue(i);
+					Result sbarCode = results[i];
 					// Results fill the slots in the order the reader returns them, so barCode1
 					// always holds the first result.
 					switch (i)
@@ -125,7 +125,7 @@ namespace LORLANIX.MDAS.Business_Logic
 					// If any barcode on the page reads exactly "DELETE", the page is flagged; the
 					// other values are still passed to FindImageVisit.
 					if (!deletePage)
-						if (sbarCode.BarcodeValue.ToString() == "DELETE") deletePage = true;
+						if (sbarCode.BarcodeValue == "DELETE") deletePage = true;
 				}
 				// This runs only when at least one barcode was read; a page with none goes to the
 				// scanning note branch instead.
@@ -646,7 +646,7 @@ namespace LORLANIX.MDAS.Business_Logic
 						string nextLayerOrder;
 						foreach(Layer lyr in layerControl.Layers)
 						{
-							nextLayerName = lyr.Name.ToString();
+							nextLayerName = lyr.Name;
 							nextLayerOrder = dst1.FindLayerNumber(nextLayerName);
 							if (Convert.ToInt16(nextLayerOrder) > Convert.ToInt16(this.CurrentLayerNumber))
 								dst1.ChangeLayerInformation(nextLayerName,Convert.ToString(Convert.ToInt16(nextLayerOrder)-1),"");
@@ -658,7 +658,7 @@ namespace LORLANIX.MDAS.Business_Logic
 
 				// The data row is deleted before the control layer, while currentLayer.Name is
 				// still at hand.
-				dst1.DeleteLayer(currentLayer.Name.ToString());
+				dst1.DeleteLayer(currentLayer.Name);
 				layerControl.Layers.Remove(currentLayer);
 			}
 			// After a delete the first layer is selected, so PrintImage relies on the cleanup
@@ -851,11 +851,11 @@ namespace LORLANIX.MDAS.Business_Logic
 			Layer[] orderedLayers = new Layer[this.CountOfAllLayers];
 			NotateXpress  tempControler = new NotateXpress();
 			tempControler.ClientWindow = this.myDibHandle;
-			DataView document = dst1.FindLayerSet();
+			DataView layerSet = dst1.FindLayerSet();
 			int upperLimit = CountOfAllLayers;
 			// The layers are copied into a temporary controller in the row order of FindLayerSet,
 			// which gives the new layer order.
-			foreach(DataRowView layerView in document)
+			foreach(DataRowView layerView in layerSet)
 			{
 				for (int i=0;i<upperLimit;i++)
 				{
@@ -905,8 +905,7 @@ namespace LORLANIX.MDAS.Business_Logic
 			{
 				// This assumes at most one privacy layer, as countOfPrivacyLayers is only ever 0
 				// or 1.
-				Int32 regLayers = layerControl.Layers.Count - countOfPrivacyLayers ;
-				return regLayers;
+				return layerControl.Layers.Count - countOfPrivacyLayers;
 			}
 		}
 		/// <summary>
@@ -1033,7 +1032,7 @@ namespace LORLANIX.MDAS.Business_Logic
 					printWithWatermark(imageXView1,ev);
 				}
 			}
-			imageXView1.Print((System.Drawing.Graphics)ev.Graphics,bounds);
+			imageXView1.Print(ev.Graphics,bounds);
 			// One page per print event.
 			ev.HasMorePages=false;
 
@@ -1112,7 +1111,7 @@ namespace LORLANIX.MDAS.Business_Logic
 		/// <returns></returns>
 		private string PrintInformationText()
 		{
-			StringBuilder watermarkText = new StringBuilder("Printed by: " + securityMain.M20_UserDescription.ToString() + "  Date printed: ");
+			StringBuilder watermarkText = new StringBuilder("Printed by: " + securityMain.M20_UserDescription + "  Date printed: ");
 			// CountOfAllLayers - 1 skips the temporary watermark layer; see printWithInformation.
 			watermarkText.Append(System.DateTime.Now.ToLocalTime() + "  Number of layers: " + (this.CountOfAllLayers - 1));
 			return watermarkText.ToString();
@@ -1148,7 +1147,7 @@ namespace LORLANIX.MDAS.Business_Logic
 			}
 			else
 			{
-				dst1.SetLookups("4821","1", dst1.UserID.ToString());
+				dst1.SetLookups("4821","1", dst1.UserID);
 				dst1.ChangeFieldValue("4822","1",System.DateTime.Now.Date.ToShortDateString());
 				dst1.ChangeFieldValue("4823","1","");
 			}
@@ -1243,7 +1242,7 @@ namespace LORLANIX.MDAS.Business_Logic
 			countOfPrivacyLayers = 0;
 			filePath="";
 			// IntPtr zero means no image handle yet, so new layers skip setting the DibHandle.
-			this.myDibHandle = new IntPtr(0);
+			this.myDibHandle = IntPtr.Zero;
 			this.canSaveLayer = false;
 		}	
 
