@@ -374,8 +374,8 @@ namespace LORLANIX.MDAS
 			// "4800-2": HyphenIndex 4, SubBit 6-4-1 = 1, FieldKey "4800", MultiIndex "2".
 			int HyphenIndex=trvFields.SelectedNode.Tag.ToString().IndexOf("-");
 			int SubBit=trvFields.SelectedNode.Tag.ToString().Length-HyphenIndex-1;
-			string FieldKey=trvFields.SelectedNode.Tag.ToString().Substring(0, HyphenIndex).ToString();
-			string MultiIndex=trvFields.SelectedNode.Tag.ToString().Substring(HyphenIndex+1, SubBit).ToString();
+			string FieldKey=trvFields.SelectedNode.Tag.ToString().Substring(0, HyphenIndex);
+			string MultiIndex=trvFields.SelectedNode.Tag.ToString().Substring(HyphenIndex+1, SubBit);
 			trvFields.Visible=false;
 			MoveToField(FieldKey, "1", MultiIndex);
 		}
@@ -600,7 +600,7 @@ namespace LORLANIX.MDAS
 				try
 				{
 					grdMainGrid.CurrentRow=grdMainGrid.DataRows[rowNumber];
-					((Xceed.Grid.GridElement)grdMainGrid.CurrentRow).BringIntoView();
+					grdMainGrid.CurrentRow.BringIntoView();
 				}
 				catch
 				{
@@ -652,7 +652,7 @@ namespace LORLANIX.MDAS
 					}
 					else
 					{
-						int MatchCount=dst1.SearchLookups(selectedRow.Cells["FieldID"].Value.ToString(), "1", txtMainEntry.Text.ToString());
+						int MatchCount=dst1.SearchLookups(selectedRow.Cells["FieldID"].Value.ToString(), "1", txtMainEntry.Text);
 						if (MatchCount>1)
 						{
 							pnlLookup.Top=txtMainEntry.Bottom;
@@ -831,7 +831,7 @@ namespace LORLANIX.MDAS
 			// The measured height gets 10% plus 24 pixels, then is clamped to 42..200. Above 200 a
 			// scroll bar appears. A measured 15 gives 40.5, rounded to 40, so 42 is used. A
 			// measured 100 gives 134.
-			int newHeight=Convert.ToInt16(g.MeasureString(txtMainEntry.Text.ToString(), txtMainEntry.Font, txtMainEntry.Width).Height*1.1+24);
+			int newHeight=Convert.ToInt16(g.MeasureString(txtMainEntry.Text, txtMainEntry.Font, txtMainEntry.Width).Height*1.1+24);
 			g.Dispose();
 			if (newHeight<43)
 			{

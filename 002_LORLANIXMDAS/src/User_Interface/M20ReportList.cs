@@ -135,9 +135,9 @@ namespace LORLANIX.MDAS.User_Interface
             this.grdReportSelection.InactiveSelectionBackColor = Color.DarkBlue;
 
             // Define the rows autosize
-            foreach (Xceed.Grid.DataRow TDoc in this.grdReportSelection.DataRows)
+            foreach (Xceed.Grid.DataRow row in this.grdReportSelection.DataRows)
             {
-                TDoc.RowSelector.Row.AutoHeightMode = Xceed.Grid.AutoHeightMode.WordWrap;
+                row.RowSelector.Row.AutoHeightMode = Xceed.Grid.AutoHeightMode.WordWrap;
             }
 
             this.grdReportSelection.Visible = true;

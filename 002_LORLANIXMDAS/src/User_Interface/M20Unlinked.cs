@@ -247,8 +247,8 @@ namespace LORLANIX.MDAS.User_Interface
 			Rectangle ResolutionRectangle = Screen.GetWorkingArea(this);
 			// The form takes 90% of the working area. For example, a 1920x1040 area gives a
 			// 1728x936 form, placed at the area's top-left corner.
-			this.Width = Convert.ToInt32(Convert.ToDouble(ResolutionRectangle.Width)*0.90);
-			this.Height = Convert.ToInt32(Convert.ToDouble(ResolutionRectangle.Height)*0.90);
+			this.Width = Convert.ToInt32(ResolutionRectangle.Width*0.90);
+			this.Height = Convert.ToInt32(ResolutionRectangle.Height*0.90);
 			this.Location = ResolutionRectangle.Location;
 			LoadUnlinks();
 		}

@@ -147,7 +147,7 @@ namespace LORLANIX.MDAS.User_Interface
             this.grdUpdateHistory.Columns["Date"].Visible = true;
             this.grdUpdateHistory.Columns["Date"].Title = dst1.GetResourceString(M20GlobalVaribles.T_DATE);
 
-            this.grdUpdateHistory.Columns["UpdateNote"].Visible = true; ;
+            this.grdUpdateHistory.Columns["UpdateNote"].Visible = true;
             this.grdUpdateHistory.Columns["UpdateNote"].Title = dst1.GetResourceString(M20GlobalVaribles.T_UPDATE_NOTE);
             this.grdUpdateHistory.Columns["UpdateNote"].Width = dst1.GetUserSettings("Settings", "MDAS_M20UpdateHistory_grdUHist_UpdateNote_CW", 150);
             this.grdUpdateHistory.Columns["UpdateNote"].VisibleIndex = dst1.GetUserSettings("Settings", "MDAS_M20UpdateHistory_grdUHist_UpdateNote_SO", 4);

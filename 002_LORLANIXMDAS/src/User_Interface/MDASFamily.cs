@@ -191,9 +191,9 @@ namespace LORLANIX.MDAS.User_Interface
 				grdCol.VisibleIndexChanged += new EventHandler(column_VisibleIndexChanged);
 			}
 
-			Xceed.Grid.ColumnManagerRow columnManagerCell = new Xceed.Grid.ColumnManagerRow();
-			columnManagerCell.RowSelector.Row.AutoHeightMode = Xceed.Grid.AutoHeightMode.Wrap;
-			grdTree.FixedHeaderRows.Add(columnManagerCell);
+			Xceed.Grid.ColumnManagerRow columnManagerRow = new Xceed.Grid.ColumnManagerRow();
+			columnManagerRow.RowSelector.Row.AutoHeightMode = Xceed.Grid.AutoHeightMode.Wrap;
+			grdTree.FixedHeaderRows.Add(columnManagerRow);
 
 
 
@@ -256,18 +256,18 @@ namespace LORLANIX.MDAS.User_Interface
 			grdTree.Columns["ActionDate"].VisibleIndex = dst1.GetUserSettings("Settings", "MDAS_MDASFamily_grdTree_ActionDate_SO", 8);
 			grdTree.Columns["ActionDate"].Visible	= true;
 
-			foreach(Xceed.Grid.Cell grdCell in columnManagerCell.Cells)
+			foreach(Xceed.Grid.Cell grdCell in columnManagerRow.Cells)
 			{
 				grdCell.BackColor = Color.DarkGray;
-				grdCell.Font = new Font(columnManagerCell.Font, FontStyle.Bold);
+				grdCell.Font = new Font(columnManagerRow.Font, FontStyle.Bold);
 			}
 
 			grdTree.SelectionBackColor = Color.DarkBlue;
 			grdTree.InactiveSelectionBackColor = Color.DarkBlue;
 
-			foreach(Xceed.Grid.DataRow grdCell in grdTree.DataRows)
+			foreach(Xceed.Grid.DataRow grdRow in grdTree.DataRows)
 			{
-				grdCell.RowSelector.Row.AutoHeightMode = Xceed.Grid.AutoHeightMode.Wrap;
+				grdRow.RowSelector.Row.AutoHeightMode = Xceed.Grid.AutoHeightMode.Wrap;
 			}
 
 			this.grdTree.Visible = true;
@@ -410,9 +410,9 @@ namespace LORLANIX.MDAS.User_Interface
 		private void cell_DoubleClick(object sender, EventArgs e)
 		{
 
-			Xceed.Grid.DataRow dr = (Xceed.Grid.DataRow)(grdTree.SelectedRows[0]);
+			Xceed.Grid.DataRow dr = (Xceed.Grid.DataRow)grdTree.SelectedRows[0];
 
-			string recID = ((Xceed.Grid.CellRow)dr).Cells["ID"].Value.ToString();
+			string recID = dr.Cells["ID"].Value.ToString();
 
             if (recID != "")
 			{
@@ -442,16 +442,16 @@ namespace LORLANIX.MDAS.User_Interface
 			myAlg.BlockSize = 128;
 
 			// Convert the string to a byte array.
-			byte[] temp1 = System.Text.Encoding.UTF8.GetBytes(strEncPassphrase);
+			byte[] passphraseBytes = System.Text.Encoding.UTF8.GetBytes(strEncPassphrase);
 
 			byte[] key = new byte[16];
 
 			// copy the bytes from the string to a 128/8 byte key
-			int howLong = temp1.Length;
+			int howLong = passphraseBytes.Length;
 			if(howLong > key.Length)
 				howLong = key.Length;
 
-			System.Array.Copy(temp1, key, howLong);
+			System.Array.Copy(passphraseBytes, key, howLong);
 
 			myAlg.Key = key;
 			myAlg.IV = key;
@@ -459,7 +459,7 @@ namespace LORLANIX.MDAS.User_Interface
 			// Decrypt the image
 			ICryptoTransform decryptor = myAlg.CreateDecryptor();
 			imageToDecrypt = decryptor.TransformFinalBlock(imageToDecrypt, 0, imageToDecrypt.Length);
-			if (temp1 != null) temp1 = null;
+			if (passphraseBytes != null) passphraseBytes = null;
 			if (key != null) key = null;
 
 
@@ -474,9 +474,9 @@ namespace LORLANIX.MDAS.User_Interface
 		 */
 		private void ThumbNail_DoubleClick(object sender, EventArgs e)
 		{
-            PegasusImaging.WinForms.ImagXpress8.ImageXView imgTag = (PegasusImaging.WinForms.ImagXpress8.ImageXView)sender;
+            PegasusImaging.WinForms.ImagXpress8.ImageXView thumbNail = (PegasusImaging.WinForms.ImagXpress8.ImageXView)sender;
 
-			string	strTag = imgTag.Tag.ToString();
+			string	strTag = thumbNail.Tag.ToString();
 
 			if(strTag.Length > 0)
 			{
