@@ -590,17 +590,17 @@ namespace LORLANIX.MDAS.Business_Logic
 		private void FD_4819_Attachments()
 		{
 			//check if to show fields
-			if(!dst1.FindFieldVisible("4819","1") && dst1.FindFieldDataEntered("4813","1") =="20")
+			if(!dst1.FindFieldVisible("4819","1") && dst1.FindFieldDataEntered("4813","1") == ((int)g_MDASDocumentType.Unknown).ToString())
 			{
 				dst1.ChangeFieldState("4819","1",true);
 				dst1.ChangeFieldState("4814","1",true);
 			}
-			else if(dst1.FindFieldVisible("4819","1") && dst1.FindFieldDataEntered("4813","1") !="20" &&  dst1.FindFieldDataEntered("4813","1") !="23")
+			else if(dst1.FindFieldVisible("4819","1") && dst1.FindFieldDataEntered("4813","1") != ((int)g_MDASDocumentType.Unknown).ToString() &&  dst1.FindFieldDataEntered("4813","1") != ((int)g_MDASDocumentType.Outside).ToString())
 			{
 				dst1.ChangeFieldState("4819","1",false);
 				dst1.ChangeFieldState("4814","1",false);
 			}
-			else if(!dst1.FindFieldVisible("4819","1") && dst1.FindFieldDataEntered("4813","1") =="23")
+			else if(!dst1.FindFieldVisible("4819","1") && dst1.FindFieldDataEntered("4813","1") == ((int)g_MDASDocumentType.Outside).ToString())
 			{
 				dst1.ChangeFieldState("4819","1",true);
 				dst1.ChangeFieldState("4814","1",false);

@@ -1066,9 +1066,9 @@ namespace LORLANIX.MDAS.Data_Access {
 
 			// MDAS_DocType is a logical clause that finds the type of document: scanned/layer/unknown
 			
-			if (mdasDocType == g_MDASDocumentType.Scanned.ToString()) documentTypeFilter = "AppID = " + ApplicationID + " and [Data entered] = '22' and FieldID = '4813'";
-			else if (mdasDocType == g_MDASDocumentType.Layer.ToString()) documentTypeFilter = "AppID = " + ApplicationID + " and [Data entered] = '21' and FieldID = '4813'";
-			else if (mdasDocType == g_MDASDocumentType.Unknown.ToString()) documentTypeFilter = "AppID = " + ApplicationID + " and [Data entered] = '20' and FieldID = '4813'";
+			if (mdasDocType == g_MDASDocumentType.Scanned.ToString()) documentTypeFilter = "AppID = " + ApplicationID + " and [Data entered] = '" + (int)g_MDASDocumentType.Scanned + "' and FieldID = '4813'";
+			else if (mdasDocType == g_MDASDocumentType.Layer.ToString()) documentTypeFilter = "AppID = " + ApplicationID + " and [Data entered] = '" + (int)g_MDASDocumentType.Layer + "' and FieldID = '4813'";
+			else if (mdasDocType == g_MDASDocumentType.Unknown.ToString()) documentTypeFilter = "AppID = " + ApplicationID + " and [Data entered] = '" + (int)g_MDASDocumentType.Unknown + "' and FieldID = '4813'";
 
 			DataView documentTypeRows = new DataView(dvMain.Table, documentTypeFilter, "Header_User", DataViewRowState.CurrentRows);
 
