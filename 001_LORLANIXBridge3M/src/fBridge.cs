@@ -133,7 +133,6 @@ namespace LORLANIX.Bridge3M
         /// </summary>
         private bool CheckError(string content)
         {
-            // FPS5.3 - Updated error check logic
             if(content.Length >= 5 && content.Substring(0,5) == "ERR:0")
             {
                 return false;
